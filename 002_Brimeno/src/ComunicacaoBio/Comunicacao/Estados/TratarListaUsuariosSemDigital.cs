@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Brimeno.ComunicacaoBio.Biometria;
+using Brimeno.ComunicacaoBio.Comunicacao;
+using Brimeno.ComunicacaoBio.Entidades;
+using Brimeno.Inner.Comunicacao.Estados;
+
+namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
+{
+	/// <summary>
+	/// Handles the reply that carries the terminal's list of users without fingerprints and hands
+	/// it to the client as a COM event.
+	/// </summary>
+	public class TratarListaUsuariosSemDigital : EstadoInner
+	{
+		static TratarListaUsuariosSemDigital instance;
+
+		public static TratarListaUsuariosSemDigital getInstance()
+		{
+			if (instance == null)
+				instance = new TratarListaUsuariosSemDigital();
+			return instance;
+		}
+		
+		/// <summary>
+		/// Raises the event first, then marks the machine idle and queues this terminal for
+		/// removal; if parsing throws, neither step runs and error code 11 is raised instead.
+		/// </summary>
+		public override void Processar(EquipamentoInner inner){
+			try{
+				InterfaceBio.getInstance().RaiseRetornoListaUsuariosSemDigital(
+					inner.Numero, 
+					ListaUsuariosInner(inner)					
+					);
+				Maquina.getInstance().Executando = false;
+				Maquina.getInstance().InnerRemover.Add(inner.Numero);
+			}catch(Exception e){
+				InterfaceBio.getInstance().RaiseErro(inner.Numero, 11, "Erro ao tratar lista de usuário sem digital ", e.Message);
+			}
+		}
+		
+		
+		/// <summary>
+		/// Cuts the packet into fixed-size BCD fields, two digits per byte, so 8 digits take 4
+		/// bytes. The loop stops after an empty user or when the packet runs out; that empty entry
+		/// is still added to the list.
+		/// </summary>
+		List<String> ListaUsuariosInner(EquipamentoInner inner){
+			String usuario = "";
+			List<String> lista = new List<String>();
+			byte[] pacote = inner.Pacote;
+			
+			do{
+				usuario = inner.biometria.BCDToDecSub( DeslocaArrayBytes(ref pacote, inner.biometria.UsuariosSemDigital.QuantidadeDigitos / 2) , 0);
+              	// Splitting on non-digits and joining keeps only the digits of the decoded value.
+              	usuario = String.Join("", Regex.Split( usuario, @"[^\d]")); 
+				lista.Add(usuario);
+			}while(usuario != "" && pacote.Count() > 0);
+			
+			return lista;
+		}
+	}
+}
