@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Brimeno.ComunicacaoBio.Biometria.Suprema;
 using Brimeno.ComunicacaoBio.Comunicacao;
 using Brimeno.ComunicacaoBio.Biometria.Requisicao;
 using Brimeno.ComunicacaoBio.Comunicacao.Estados;

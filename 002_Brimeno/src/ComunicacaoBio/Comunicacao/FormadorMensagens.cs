@@ -675,23 +675,21 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
         {
             // Dictionary.Add throws on a duplicate key, so calling this a second time on the same
             // instance fails.
-            listaRequisicao.Add((int)RequisicaoBiometrica.TipoBiometria, new Biometria.Requisicao.ModeloBio());
-            listaRequisicao.Add((int)RequisicaoBiometrica.VersaoPlacaBio, new Biometria.Requisicao.VersaoPlacaBio());
+            listaRequisicao.Add((int)RequisicaoBiometrica.ModeloPlacaFim, new Biometria.Requisicao.ModeloBio());
+            listaRequisicao.Add((int)RequisicaoBiometrica.VersaoPlacaFim, new Biometria.Requisicao.VersaoPlacaBio());
             listaRequisicao.Add((int)RequisicaoBiometrica.NumeroUsuariosCadastrados, new Biometria.Requisicao.NumeroUsuariosCadastrados());
-            // ListaUsuariosCadastrados maps to ListaUsuariosAsc, and the Asc key maps to
-            // ListaUsuariosCadastrados.
-            listaRequisicao.Add((int)RequisicaoBiometrica.ListaUsuariosCadastrados, new Biometria.Requisicao.ListaUsuariosAsc());
-            listaRequisicao.Add((int)RequisicaoBiometrica.ListaUsuariosCadastradosAsc, new Biometria.Requisicao.ListaUsuariosCadastrados());
-            listaRequisicao.Add((int)RequisicaoBiometrica.SolicitarTemplate, new Biometria.Requisicao.SolicitarTemplate());
-            listaRequisicao.Add((int)RequisicaoBiometrica.ExcluirTemplate, new Biometria.Requisicao.ExcluirTemplate());
-            listaRequisicao.Add((int)RequisicaoBiometrica.CadastrarUsuarioLeitor, new Biometria.Requisicao.CadastrarUsuarioLeitor());
-            listaRequisicao.Add((int)RequisicaoBiometrica.VerificarBiometria, new Biometria.Requisicao.VerificarUsuarioBio());
-            listaRequisicao.Add((int)RequisicaoBiometrica.IdentificarBiometria, new Biometria.Requisicao.IdentificarUsuarioBio());
-            listaRequisicao.Add((int)RequisicaoBiometrica.ReceberTemplateSensor, new Biometria.Requisicao.ReceberTemplateSensor());
+            listaRequisicao.Add((int)RequisicaoBiometrica.ListaUsuariosCadastradosASC, new Biometria.Requisicao.ListaUsuariosAsc());
+            listaRequisicao.Add((int)RequisicaoBiometrica.ListaUsuariosCadastradosBCD, new Biometria.Requisicao.ListaUsuariosCadastrados());
+            listaRequisicao.Add((int)RequisicaoBiometrica.TemplateUsuarioCadastrado, new Biometria.Requisicao.SolicitarTemplate());
+            listaRequisicao.Add((int)RequisicaoBiometrica.ExcluirUsuario, new Biometria.Requisicao.ExcluirTemplate());
+            listaRequisicao.Add((int)RequisicaoBiometrica.RegistrarUsuarioSensor, new Biometria.Requisicao.CadastrarUsuarioLeitor());
+            listaRequisicao.Add((int)RequisicaoBiometrica.UsuarioExiste, new Biometria.Requisicao.VerificarUsuarioBio());
+            listaRequisicao.Add((int)RequisicaoBiometrica.IdentificarUsuario, new Biometria.Requisicao.IdentificarUsuarioBio());
+            listaRequisicao.Add((int)RequisicaoBiometrica.ReceberTemplateBiometrico, new Biometria.Requisicao.ReceberTemplateSensor());
             listaRequisicao.Add((int)RequisicaoBiometrica.ConfigurarIdentificacaoBio, new Biometria.Requisicao.ConfigurarIdentificacaoVerificacao());
-            listaRequisicao.Add((int)RequisicaoBiometrica.IncluirUsuario, new Biometria.Requisicao.IncluirUsuario());
+            listaRequisicao.Add((int)RequisicaoBiometrica.InserirUsuario, new Biometria.Requisicao.IncluirUsuario());
             listaRequisicao.Add((int)RequisicaoBiometrica.MatchTemplate, new Biometria.Requisicao.MathTemplate());
-            listaRequisicao.Add((int)RequisicaoBiometrica.AjustesBio, new Biometria.Requisicao.AjustesBio());
+            listaRequisicao.Add((int)RequisicaoBiometrica.AjustesBiometricos, new Biometria.Requisicao.AjustesBio());
 
         }
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using Brimeno.ComunicacaoBio.Entidades;
 using Brimeno.Inner.Interface;
-using Brimeno.Inner.LogUtils;
-using Brimeno.Inner.Utilitarios;
 
 namespace Brimeno.ComunicacaoBio.Comunicacao
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Brimeno.ComunicacaoBio.Comunicacao.Estados;
-using Brimeno.ComunicacaoBio.Dao;
 using Brimeno.ComunicacaoBio.Biometria;
 using Brimeno.ComunicacaoBio.Biometria.Requisicao;
 using Brimeno.ComunicacaoBio.Enumeradores;

@@ -1,7 +1,5 @@
 using System;
 using Brimeno.Inner.Comunicacao;
-using Brimeno.Inner.Controlador;
-using Brimeno.Inner.Log;
 
 namespace Brimeno.Inner.Bilhetes
 {
@@ -56,7 +54,7 @@ namespace Brimeno.Inner.Bilhetes
 			Equipamento.getInstanceInnerInterface().RaiseTicket(Convert.ToInt32(innerAtual.NumeroInner), bilhete, ref enviouAck);
 			if ( enviouAck == true )
 			{
-				innerAtual.SendResponse(innerAtual.NumeroInner, pacote[3], (byte)Comandos.ACK);
+				innerAtual.SendResponse(innerAtual.NumeroInner, pacote[3], Constantes.Constante.COMANDO_ACK);
 			}
 		}
 		
@@ -69,7 +67,7 @@ namespace Brimeno.Inner.Bilhetes
 			Equipamento.getInstanceInnerInterfaceIP().RaiseTicket(innerAtual.Ip, bilhete, ref enviouAck);
 			if ( enviouAck == true )
 			{
-				innerAtual.SendResponse(innerAtual.Ip, pacote[3], (byte)Comandos.ACK);
+				innerAtual.SendResponse(innerAtual.Ip, pacote[3], Constantes.Constante.COMANDO_ACK);
 			}
 		}
 

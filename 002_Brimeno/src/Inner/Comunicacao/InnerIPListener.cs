@@ -5,11 +5,8 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using Brimeno.Inner.Entidades;
 using Brimeno.Inner.Estados;
 using Brimeno.Inner.Interface;
-using Brimeno.Inner.Util;
-using Brimeno.Inner.Interface.util;
 
 
 namespace Brimeno.Inner.Comunicacao

@@ -3,7 +3,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Collections.Generic;
 using System.Threading;
-using Brimeno.Inner.Entidades;
 
 namespace Brimeno.Inner.Comunicacao
 {

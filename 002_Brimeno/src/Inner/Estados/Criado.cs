@@ -1,8 +1,6 @@
 using Brimeno.Inner.Comunicacao;
 using Brimeno.Inner.Bilhetes;
-using Brimeno.Inner.Bilhetes.VMP;
 using Brimeno.Inner.TiposResposta;
-using Brimeno.Inner.Entidades;
 
 namespace Brimeno.Inner.Estados
 {

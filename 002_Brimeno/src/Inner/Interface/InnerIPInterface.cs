@@ -15,6 +15,10 @@ namespace Brimeno.Inner.Interface
 
         private static InnerIPListener servidor;
         private Int32 timeoutDelay;
+        /// <summary>
+        /// Every ticket raised through this instance, by IP, kept for ReceiveDataNoResponse.
+        /// </summary>
+        private System.Collections.Generic.Dictionary<string, ListasRegistrosClient> bilhetes = new System.Collections.Generic.Dictionary<string, ListasRegistrosClient>();
 
         #endregion
 
@@ -261,10 +265,12 @@ namespace Brimeno.Inner.Interface
         {
             try
             {
+                Bilhetes(ip).Guardar(0, pacote);
                 if (OnTicket != null)
                 {
                     Brimeno.Inner.EventosIP.TicketIP e = new Brimeno.Inner.EventosIP.TicketIP(ip, pacote, respondeuAck);
                     OnTicket(this, e);
+                    respondeuAck = e.RespondeuAck;
                 }
             }
             catch (System.Runtime.InteropServices.COMException exception)
@@ -275,6 +281,21 @@ namespace Brimeno.Inner.Interface
             {
                 Utils.GravarErros(e);
             }
+        }
+
+        private ListasRegistrosClient Bilhetes(string ip)
+        {
+            lock (bilhetes)
+            {
+                if (!bilhetes.ContainsKey(ip))
+                    bilhetes.Add(ip, new ListasRegistrosClient());
+                return bilhetes[ip];
+            }
+        }
+
+        public bool ReceiveDataNoResponse(string ipInner, byte bytCommand, ref byte[] pacote, int tamanhoResposta)
+        {
+            return Bilhetes(ipInner).Retirar(bytCommand, ref pacote);
         }
 
         public bool RemoverConexao(string ipInner)

@@ -63,6 +63,11 @@ namespace Brimeno.Inner.Interface
 
         public int TimeoutDelay { get; set; }
 
+        /// <summary>
+        /// Every ticket raised through this instance, kept for ReceiveDataNoResponse.
+        /// </summary>
+        private CollectionClients bilhetes = new CollectionClients();
+
         public void RaiseAck(int numeroInner, byte comando)
         {
             try
@@ -277,6 +282,7 @@ namespace Brimeno.Inner.Interface
                 Thread.Sleep(2);
 
                 mutex.WaitOne();
+                bilhetes.Item(numeroInner).Guardar(numeroInner, pacote);
 
                 // As in RaiseData, the Java callback runs alongside the .NET or COM handler.
                 if (this.TicketJava != null)
@@ -288,9 +294,10 @@ namespace Brimeno.Inner.Interface
                 }
                 if (this.OnTicket != null)
                 {
-                    // The .NET handler gets a copy of the current respondeuAck value.
+                    // The .NET handler's RespondeuAck is read back, as the ref callbacks return theirs.
                     Ticket args = new Ticket(numeroInner, pacote, respondeuAck);
                     this.OnTicket(this, args);
+                    respondeuAck = args.RespondeuAck;
                 }
                 else if (this.Ticket != null)
                 {
@@ -370,6 +377,11 @@ namespace Brimeno.Inner.Interface
         public bool ReceiveData(int numeroInner, byte comando, int tamanhoResposta, byte[] pacote)
         {
             return Servidor.ReceiveData(numeroInner, comando, tamanhoResposta, pacote);
+        }
+
+        public bool ReceiveDataNoResponse(int numeroInner, byte bytCommand, ref byte[] pacote, int tamanhoResposta)
+        {
+            return bilhetes.Item(numeroInner).Retirar(bytCommand, ref pacote);
         }
 
         public bool RemoverConexao(int inner)

@@ -1,7 +1,5 @@
 using System;
 using Brimeno.Inner.Comunicacao;
-using Brimeno.Inner.Auxiliar;
-using Brimeno.Inner.Validacao;
 
 namespace Brimeno.Inner.TiposResposta
 {

@@ -3,7 +3,6 @@ using System.Net.Sockets;
 using System.Windows.Forms;
 using Brimeno.Inner.Comunicacao;
 using Brimeno.Inner.Estados;
-using Brimeno.Inner.Util;
 
 namespace Brimeno.Inner.TiposResposta
 {

@@ -1,5 +1,4 @@
 using Brimeno.Inner.Comunicacao;
-using Brimeno.Inner.Auxiliar;
 
 namespace Brimeno.Inner.TiposResposta
 {

@@ -113,7 +113,7 @@ namespace Brimeno.ComunicacaoBio.Biometria.Requisicao
             else
             {
                 Utils.FinalizarMaquina(inner);
-                InterfaceBio.getInstance().RaiseErro(inner.Numero, (int)Comunicacao.Interface.Erro.NaoRetornouResposta, "Não recebeu a resposta da requisição.", "");
+                InterfaceBio.getInstance().RaiseErro(inner.Numero, Brimeno.Inner.ComunicacaoBio.Entidades.ErrosComunicacaoBio.ErroSolicitarNovamenteReq, "Não recebeu a resposta da requisição.", "");
             }
         }
 

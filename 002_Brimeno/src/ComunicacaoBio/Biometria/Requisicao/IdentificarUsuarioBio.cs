@@ -2,7 +2,6 @@
 
 using System;
 using Brimeno.ComunicacaoBio.Biometria;
-using Brimeno.ComunicacaoBio.Biometria.Interfaces;
 using Brimeno.ComunicacaoBio.Comunicacao;
 using Brimeno.ComunicacaoBio.Entidades;
 using Brimeno.Inner.ComunicacaoBio.Entidades;

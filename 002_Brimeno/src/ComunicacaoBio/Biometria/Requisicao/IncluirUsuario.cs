@@ -1,5 +1,4 @@
 using System.Threading;
-using Brimeno.ComunicacaoBio.Biometria.Enumeradores;
 using Brimeno.ComunicacaoBio.Comunicacao;
 using Brimeno.ComunicacaoBio.Entidades;
 

@@ -9,6 +9,11 @@ namespace Brimeno.ComunicacaoBio.Biometria.Requisicao
 	/// </summary>
 	public class MathTemplate : AbstractRequisicao
 	{
+		public override byte[] GerarRequisicao(Biometria bio)
+		{
+			return Utils.FormarTemplate(this.Template1);
+		}
+
 		public override void TratarRespostaDireta(EquipamentoInner inner)
 		{
 			

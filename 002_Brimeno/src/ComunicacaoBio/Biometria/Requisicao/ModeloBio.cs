@@ -76,7 +76,7 @@ namespace Brimeno.ComunicacaoBio.Biometria.Requisicao
             catch (System.Exception ex)
             {
                 Utils.FinalizarMaquina(inner);
-                InterfaceBio.getInstance().RaiseErro(inner.Numero, Erro.COMPLETA, "Erro ao requisitar modelo placa fim ", ex.Message);
+                InterfaceBio.getInstance().RaiseErro(inner.Numero, Brimeno.Inner.ComunicacaoBio.Entidades.ErrosComunicacaoBio.ErroRequisicaoModeloPF, "Erro ao requisitar modelo placa fim ", ex.Message);
             }
         }
 
@@ -97,7 +97,7 @@ namespace Brimeno.ComunicacaoBio.Biometria.Requisicao
             }
             catch (System.Exception ex)
             {
-                InterfaceBio.getInstance().RaiseErro(inner.Numero, Erro.COMUNICACAO, "Erro ao requisitar modelo placa fim antiga ", ex.Message);
+                InterfaceBio.getInstance().RaiseErro(inner.Numero, Brimeno.Inner.ComunicacaoBio.Entidades.ErrosComunicacaoBio.ErroRequisicaoModeloPFAntiga, "Erro ao requisitar modelo placa fim antiga ", ex.Message);
             }
         }
 

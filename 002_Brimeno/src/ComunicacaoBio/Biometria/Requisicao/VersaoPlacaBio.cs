@@ -62,7 +62,7 @@ namespace Brimeno.ComunicacaoBio.Biometria.Requisicao
             catch (Exception ex)
             {
                 Utils.FinalizarMaquina(inner);
-                InterfaceBio.getInstance().RaiseErro(inner.Numero, (int)Brimeno.ComunicacaoBio.Comunicacao.Interface.Erro.PlacaBioIndefinida,
+                InterfaceBio.getInstance().RaiseErro(inner.Numero, Brimeno.Inner.ComunicacaoBio.Entidades.ErrosComunicacaoBio.ErroRequisicaoVersaoPF,
                     "Erro ao requisitar versão placa bio ", ex.Message);
             }
         }

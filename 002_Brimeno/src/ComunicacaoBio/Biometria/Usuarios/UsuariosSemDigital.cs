@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Brimeno.ComunicacaoBio.Comunicacao.Comandos;
 using System.Globalization;
 
 namespace Brimeno.ComunicacaoBio.Biometria.Usuarios

@@ -12,6 +12,9 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
 	{
 		#region Variaveis de controle
 			private static EnviarRequisicao instance;
+			// Module result for an unsupported biometrics type; a reader's own result 0 means
+			// "not ready" and never reaches RaiseModulo, so 0 stands apart.
+			private const byte BIOMETRIA_NAO_SUPORTADA = 0;
 		#endregion
 
 		#region Metodos
@@ -40,7 +43,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
                 {
                     Utils.FinalizarMaquina(inner);
                     InterfaceBio.getInstance().RaiseModulo(inner.Numero, "",
-                            (int)Interface.Status.BIOMETRIA_NAO_SUPORTADA);
+                            BIOMETRIA_NAO_SUPORTADA);
                 }
                 else
                 {

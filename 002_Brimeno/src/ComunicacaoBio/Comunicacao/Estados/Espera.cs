@@ -1,7 +1,6 @@
 using System;
 using Brimeno.ComunicacaoBio.Biometria;
 using Brimeno.ComunicacaoBio.Entidades;
-using Brimeno.ComunicacaoBio.Dao;
 using Brimeno.ComunicacaoBio.Biometria.Requisicao;
 
 namespace Brimeno.ComunicacaoBio.Comunicacao.Estados

@@ -50,7 +50,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
                         }
                         else
                         {
-                            InterfaceBio.getInstance().RaiseErro(inner.Numero, (int)Interface.Erro.InnerNaoRespondeu, "O inner não respondeu em 15 tentativas", "");
+                            InterfaceBio.getInstance().RaiseErro(inner.Numero, Brimeno.Inner.ComunicacaoBio.Entidades.ErrosComunicacaoBio.ErroValidarRetorno, "O inner não respondeu em 15 tentativas", "");
                         }
                         System.Threading.Thread.Sleep(500);
                     }

@@ -2,7 +2,6 @@
 
 using Brimeno.ComunicacaoBio.Entidades;
 using Brimeno.Inner.Interface;
-using Brimeno.Inner.Utilitarios;
 using Brimeno.Inner.ComunicacaoBio.Entidades;
 using Brimeno.Inner.Interface;
 

@@ -41,7 +41,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
             catch (Exception ex)
             {
                 inner.EstadoAtual = ManterConexao.getInstance();
-                InterfaceBio.getInstance().RaiseErro(inner.Numero, (int)Interface.Erro.SolicitacaoNaoRealizada, "Erro ao incluir usuário ", ex.Message);
+                InterfaceBio.getInstance().RaiseErro(inner.Numero, Brimeno.Inner.ComunicacaoBio.Entidades.ErrosComunicacaoBio.ErroIncluirUsuario, "Erro ao incluir usuário ", ex.Message);
             }
         }
         

@@ -1,5 +1,4 @@
 using System;
-using Brimeno.ComunicacaoBio.Isop;
 using Brimeno.ComunicacaoBio.Entidades;
 
 namespace Brimeno.ComunicacaoBio.Comunicacao.Estados

@@ -1,10 +1,7 @@
 #region
 
 using Brimeno.ComunicacaoBio.Entidades;
-using Brimeno.ComunicacaoBio.Requisicao;
-using Brimeno.ComunicacaoBio.Utilitarios;
 using Brimeno.Inner.Interface;
-using Brimeno.Inner.Utilitarios;
 
 #endregion
 

@@ -1,5 +1,4 @@
 using Brimeno.ComunicacaoBio.Biometria.Usuarios;
-using Brimeno.ComunicacaoBio.Comunicacao.Comandos;
 
 namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
 {

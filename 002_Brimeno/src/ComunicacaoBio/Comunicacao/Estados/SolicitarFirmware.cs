@@ -1,4 +1,3 @@
-using Brimeno.ComunicacaoBio.Dao;
 using Brimeno.ComunicacaoBio.Entidades;
 
 namespace Brimeno.ComunicacaoBio.Comunicacao.Estados

@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using Brimeno.ComunicacaoBio.Biometria;
 using Brimeno.ComunicacaoBio.Comunicacao;
 using Brimeno.ComunicacaoBio.Entidades;
-using Brimeno.Inner.Comunicacao.Estados;
 
 namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
 {
