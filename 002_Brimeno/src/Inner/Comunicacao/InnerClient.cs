@@ -569,6 +569,12 @@ namespace Brimeno.Inner.Comunicacao
         {
             try
             {
+                // Once identified, the entry this connection kept under INNER_INVALIDO goes, so that
+                // closing that entry no longer reaches this terminal's socket.
+                if (Equipamento.getInstanceInners().ContainsKey(Constante.INNER_INVALIDO) && Equipamento.getInstanceInners()[Constante.INNER_INVALIDO].Cliente == this.cliente)
+                {
+                    Equipamento.getInstanceInners().Remove(Constante.INNER_INVALIDO);
+                }
                 if (!Equipamento.getInstanceInners().ContainsKey(numeroInner) && this.cliente != null)
                 {
                     InnerClientConexao innerAtual = new InnerClientConexao();
@@ -1112,9 +1118,14 @@ namespace Brimeno.Inner.Comunicacao
             }
         }
 
+        /// <summary>
+        /// A socket the library closes itself is reported disconnected as well, which also clears
+        /// InnerAtual so that the terminal is registered again when it reconnects.
+        /// </summary>
         private void TratarFalhaDeConexao()
         {
             FinalizarComunicacaoInner();
+            VerificarInnerOffLine();
         }
 
         /// <summary>

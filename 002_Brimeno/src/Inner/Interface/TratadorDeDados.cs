@@ -70,13 +70,11 @@ namespace Brimeno.Inner.Interface
             byte[] comandoTratado = new byte[5 + pacote.Length];
             try
             {
-                Array.Copy(MontarTamanhoPacoteDoisBytes(5), comandoTratado, 2);
+                Array.Copy(MontarTamanhoPacoteDoisBytes(comandoTratado.Length), comandoTratado, 2);
 
                 comandoTratado[2] = comando;
                 Array.Copy(MontarTamanhoPacoteDoisBytes(tamanhoResposta), 0, comandoTratado, 3, 2);
-                // Only pacote.Length - 5 bytes are copied, so a payload shorter than five bytes
-                // throws and is logged, queuing nothing.
-                Array.Copy(pacote, 0, comandoTratado, 5, pacote.Length - 5);
+                Array.Copy(pacote, 0, comandoTratado, 5, pacote.Length);
                 bufferSaida.Adicionar(comandoTratado);
             }
             catch (Exception ex)
