@@ -452,7 +452,7 @@ namespace Brimeno.ComunicacaoBio.Biometria
 
         public override String FormarVersao(byte[] pacote)
         {            
-            return pacote[1].ToString();
+            return pacote[1] + "." + pacote[2];
         }
 
         public override String FormarCartao(byte[] pacote)

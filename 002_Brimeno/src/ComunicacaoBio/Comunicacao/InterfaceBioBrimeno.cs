@@ -27,6 +27,8 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
         {
             tiposBio.Add(TypeComunicacaoBio.ModeloSagem, new BiometriaSagem());
             tiposBio.Add(TypeComunicacaoBio.ModeloCama, new BiometriaCama());
+            // The direct Cama mode is served by BiometriaCama, as in FormadorMensagens' direct test.
+            tiposBio.Add(TypeComunicacaoBio.ModeloCamaDireto, new BiometriaCama());
             tiposBio.Add(TypeComunicacaoBio.ModeloNitgen, new BiometriaNitgen());
             // The three NitgenAntiga entries differ only in their two flags; the first flag
             // separates the light variant and the second the emulated ones.
@@ -91,6 +93,8 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
             Biometria.Biometria bio = tiposBio[tipo];
             CadastrarUsuarioLeitor cadastrar = new CadastrarUsuarioLeitor();
             cadastrar.SolicitarTemplate = solicitacao;
+            // The interface takes no user, so the request carries an empty one (card 0).
+            cadastrar.Usuario = "";
             comando = bio.ComandoRequisicao();          
             return cadastrar.GerarRequisicao(bio);
         }
@@ -282,7 +286,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
             if (resultado == 1)
             {
                 byte[] auxiliar = new byte[2];
-                Array.Copy(pacote, posicao + 2, auxiliar, 0, 2);
+                Array.Copy(pacote, posicao, auxiliar, 0, 2);
                 Array.Reverse(auxiliar);
                 tamanho = BitConverter.ToInt16(auxiliar, 0);
             }
@@ -293,7 +297,8 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
         public byte TratarRespConfigIdentificacaoVerificacao(TypeComunicacaoBio tipo, ref byte[] pacote)
         {
             Biometria.Biometria bio = tiposBio[tipo];
-            byte resultado = pacote[bio is BiometriaNitgenAntiga ? 0 : 1];
+            // The result InterfaceBio reports is the first data byte after the status.
+            byte resultado = pacote[bio is BiometriaNitgenAntiga ? 1 : 2];
             return resultado;
         }
 
