@@ -247,9 +247,6 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
         /// <param name="verificacao">Informação Verificação</param>
         public void ConfigurarIdentificacaoVerificacao(int numeroInner, RequisicaoBiometrica requisicao, byte identificacao, byte verificacao)
         {
-            // VersaoFirmware, Biometrico and TipoBiometria are not set here. Iniciar copies them
-            // onto an existing entry, so that entry gets the values a fresh EquipamentoInner
-            // holds.
             Brimeno.ComunicacaoBio.Entidades.EquipamentoInner dadosInner = DefinirSolicitacaoAtual(numeroInner, requisicao);
             dadosInner.requisicao.Identificacao = identificacao;
             dadosInner.requisicao.Verificacao = verificacao;
@@ -453,6 +450,9 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
             dadosInner.Numero = numeroInner;
             dadosInner.TipoRequisicao = requisicao;
             dadosInner.requisicao = listaRequisicao[(int)requisicao];
+            dadosInner.VersaoFirmware = this.VersaoFirmware;
+            dadosInner.Biometrico = Biometrico;
+            dadosInner.TipoBiometria = TipoBiometria;
             DefinirTeste(dadosInner);
             return dadosInner;
         }
@@ -511,6 +511,10 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
                 tmpDadosInner.VersaoFirmware = InnerAtual.VersaoFirmware;
                 tmpDadosInner.Biometrico = InnerAtual.Biometrico;
                 tmpDadosInner.TipoBiometria = InnerAtual.TipoBiometria;
+                tmpDadosInner.biometria = InnerAtual.biometria;
+                tmpDadosInner.PacoteEnvio = InnerAtual.PacoteEnvio;
+                tmpDadosInner.ComandoEnvio = InnerAtual.ComandoEnvio;
+                tmpDadosInner.Comando = InnerAtual.Comando;
                 // Resets the packet counter so that a multi-packet transfer left unfinished by the
                 // previous request starts again from packet 0.
                 IniciarPacote(tmpDadosInner);

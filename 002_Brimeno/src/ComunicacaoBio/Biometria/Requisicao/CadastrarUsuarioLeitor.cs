@@ -18,8 +18,8 @@ namespace Brimeno.ComunicacaoBio.Biometria.Requisicao
         public override byte[] GerarRequisicao(Biometria bio)
         {
             byte[] dados = bio.MontarRequisicao(Tipo);
-            // The first data byte is the template request flag; the user follows from the next
-            // position.
+            // The first data byte is the enrolment step (starting at the caller's dedo, 0 for a
+            // new enrolment); the user follows from the next position.
             dados[bio.PosicaoInicial] = this.SolicitarTemplate;
 
             bio.MontarUsuario(ref dados, bio.PosicaoInicial + 1, Usuario);
@@ -67,7 +67,7 @@ namespace Brimeno.ComunicacaoBio.Biometria.Requisicao
             }
             else
             {
-                // 255 marks an enrolment that FinalizaCadastro did not accept.
+                // 255 marks a successful step that FinalizaCadastro does not count as the last.
                 resultado = 255;
             }
             // Clearing the packet stops the same reply from being handled a second time.
@@ -80,13 +80,12 @@ namespace Brimeno.ComunicacaoBio.Biometria.Requisicao
             {
                 if (resultado == 255)
                 {
-                    // For readers other than Cama, a refused enrolment is not reported yet; the
-                    // finger on the sensor is checked first, and the stored result is reported
-                    // later.
+                    // For readers other than Cama, a step that is not the last is not reported; the
+                    // same request goes out again carrying the next step in SolicitarTemplate.
                     inner.biometria.RequisitandoSensor = true;
                     inner.biometria.ResultadoCadastro = resultado;
                     inner.EstadoAtual = Brimeno.ComunicacaoBio.Comunicacao.Estados.EnviarRequisicao.getInstance();
-                    inner.TipoRequisicao = Brimeno.ComunicacaoBio.Enumeradores.RequisicaoBiometrica.VerificarDedoSensor;
+                    inner.requisicao.SolicitarTemplate++;
                 }
                 else
                 {

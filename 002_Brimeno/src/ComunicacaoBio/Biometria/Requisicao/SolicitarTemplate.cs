@@ -56,9 +56,9 @@ namespace Brimeno.ComunicacaoBio.Biometria.Requisicao
                 byte[] Tamanho = new byte[2];
                 Array.Copy(inner.Pacote, posicao, Tamanho, 0, 2);
                 Array.Reverse(Tamanho);
-                // A zero high byte falls back to 844, the full emulated template packet of card,
-                // two templates and date.
-                inner.biometria.TamanhoPacoteReceber = Tamanho[0] != 0 ? BitConverter.ToInt16(Tamanho, 0) : 844;
+                // A zero high byte (Tamanho[1] after the reverse) falls back to 844, the full
+                // emulated template packet of card, two templates and date.
+                inner.biometria.TamanhoPacoteReceber = Tamanho[1] != 0 ? BitConverter.ToInt16(Tamanho, 0) : 844;
                 inner.EstadoAtual = Comunicacao.Estados.ReceberUsuarioBio.getInstance();
             }
             else

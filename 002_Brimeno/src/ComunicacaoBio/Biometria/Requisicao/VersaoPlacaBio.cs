@@ -37,9 +37,7 @@ namespace Brimeno.ComunicacaoBio.Biometria.Requisicao
             //se a requisição que está pendente é de versão da placa e se a resposta foi uma confirmação
             if (resposta != 0)
             {
-                // The status byte itself, not posicao, is what gets passed as the position to
-                // FormarVersao.
-                RequisicaoVersaoPlacaFim(inner, resposta);
+                RequisicaoVersaoPlacaFim(inner, posicao);
             }
             else
             {

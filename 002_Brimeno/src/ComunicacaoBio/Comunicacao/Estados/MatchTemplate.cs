@@ -23,14 +23,15 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
 
         public override void Processar(EquipamentoInner inner)
         {
-          
+            // The states are set before the send because ValidarRetorno overwrites EstadoAtual
+            // with this state when the send fails; an unknown module key then ends in Espera.
+            inner.EstadoAtual = Espera.getInstance();
+            if (inner.biometria == null)
+                inner.biometria = inner.objeto[inner.VersaoFirmware.ToString() + inner.Biometrico + inner.TipoBiometria];
             inner.biometria.Comando = 123;
             inner.AguardaRequisicao = DateTime.Now;
 
             byte data = 0;
-            // The states are set before the send because ValidarRetorno overwrites EstadoAtual
-            // with this state when the send fails.
-            inner.EstadoAtual = Espera.getInstance();
 
             inner.ProximoEstado = SolicitarResposta.getInstance();
             inner.EstadoAnterior = this;

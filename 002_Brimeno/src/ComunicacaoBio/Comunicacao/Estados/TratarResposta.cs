@@ -29,8 +29,9 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
                 // Any received packet restarts the reply timer.
                 inner.TempoSolicitarRespostaBio = DateTime.Now;
                 // While a model reply from an older board is still pending, the packet goes to the
-                // old-board handler instead of the current request.
-                if (inner.biometria.AguardandoModeloBio)
+                // old-board handler instead of the current request; only EnviarRequisicao sends
+                // that model request, so replies to an insert or a match go to their request.
+                if (inner.biometria.AguardandoModeloBio && inner.EstadoProcesso is EnviarRequisicao)
                 {
                     VerificaRequisicaoAntiga();
                     requisicaoBioAntiga.TratarRequisicao(inner);

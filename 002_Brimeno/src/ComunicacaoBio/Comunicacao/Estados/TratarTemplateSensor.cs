@@ -22,6 +22,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
             // 0x01.
             if (inner.Pacote != null && inner.Pacote.Length > 0)
             {
+                inner.EstadoAtual = ManterConexao.getInstance();
                 InterfaceBio.getInstance().RaiseTemplateSensor(inner.Numero, 0x01, inner.Pacote);
             }
         }
