@@ -15,6 +15,9 @@
 //   resposta ack|nack|nada  how commands are answered from now on (starts as ack)
 //   fechar | conectar       close its socket and stay off | connect again
 //   sair                    end (so does the end of the input)
+// With a fingerprint module (TERMINAL_BIO set to its family; ModuloBio.cs tells its settings and
+// orders: TERMINAL_BIO_MODELO, TERMINAL_BIO_VERSAO, TERMINAL_BIO_PAGINA, TERMINAL_DEDO, dedo <hex>,
+// usuarios) it also answers the biometric requests, polls and reads from the module's state.
 // It writes what it gets and sends on standard output.
 // Frames, as the library's code reads and builds them (terminal -> host):
 //   data   [size hi, size lo, number-1 mod 100, command, 0, data...]   (size counts all bytes)
@@ -45,11 +48,13 @@ namespace Stubs
         byte lendo, aguardandoAck;
         int faltam;
         MemoryStream pedacos;
+        /// <summary>The fingerprint module, or null for a terminal without one.</summary>
+        public ModuloBio Modulo;
 
-        /// <summary>Last command taken (chunks joined), its data, and the last two-byte response.</summary>
-        public byte UltimoComando { get; private set; }
+        /// <summary>Data of the last command (chunks joined) or read taken.</summary>
         public byte[] UltimosDados { get; private set; }
-        public byte[] UltimaResposta { get; private set; }
+        /// <summary>Every line it writes, as it writes it.</summary>
+        public event Action<string> Escreveu;
 
         public Terminal(int numero, int porta = 3570, string host = "127.0.0.1")
         {
@@ -63,6 +68,7 @@ namespace Stubs
             Func<int, string, string, string> arg = (i, env, padrao) =>
                 args.Length > i ? args[i] : Environment.GetEnvironmentVariable(env) ?? padrao;
             var t = new Terminal(int.Parse(arg(0, "TERMINAL_NUMERO", "1")), int.Parse(arg(1, "TERMINAL_PORTA", "3570")), arg(2, "TERMINAL_HOST", "127.0.0.1"));
+            t.Modulo = ModuloBio.DoAmbiente();
             t.Conectar();
             string linha;
             while ((linha = Console.ReadLine()) != null && linha.Trim() != "sair")
@@ -121,7 +127,7 @@ namespace Stubs
                         while (tipo < 10 && t.Count < 24) t.Add(0);
                         Quadro(0xE6, t.ToArray());
                         break;
-                    default: Escrever("ordem desconhecida: " + linha); break;
+                    default: if (Modulo == null || !Modulo.Executar(p)) Escrever("ordem desconhecida: " + linha); break;
                 }
             }
         }
@@ -150,9 +156,9 @@ namespace Stubs
             if (buf.Count < 2) return false;
             if (buf[1] == 0xE6 || (aguardandoAck != 0 && buf[0] == 6 && buf[1] == aguardandoAck))
             {
-                UltimaResposta = Tirar(buf, 2);
-                Escrever("<- resposta " + Hex(UltimaResposta));
-                if (UltimaResposta[1] == aguardandoAck)
+                byte[] r = Tirar(buf, 2);
+                Escrever("<- resposta " + Hex(r));
+                if (r[1] == aguardandoAck)
                 {
                     aguardandoAck = 0;
                     ProximoDado();
@@ -170,6 +176,7 @@ namespace Stubs
 
         void Leitura(byte comando, int tamanho, byte[] pedido)
         {
+            UltimosDados = pedido;
             Escrever(string.Format("<- leitura {0:X2} de {1} bytes {2}", comando, tamanho, Hex(pedido)));
             switch (comando)
             {
@@ -181,6 +188,8 @@ namespace Stubs
                     Quadro(216, id);
                     break;
                 default:
+                    byte[] m = Modulo == null ? null : Modulo.Ler(comando, tamanho);
+                    if (m != null) dados.Enqueue(m);
                     if (dados.Count == 0) { Enviar(0x15, 0x15, 0, comando, 0); break; }
                     lendo = comando;
                     faltam = tamanho;
@@ -215,9 +224,9 @@ namespace Stubs
 
         void Comando(byte comando, byte[] d)
         {
-            UltimoComando = comando;
             UltimosDados = d;
             Escrever(string.Format("<- comando {0:X2} com {1} bytes", comando, d.Length));
+            if (Modulo != null) Modulo.Comando(comando, d);
             if (resposta == "ack") Enviar(6, 6, 0, comando, 0);
             else if (resposta == "nack") Enviar(0x15, 0x15, 0, comando, 0);
         }
@@ -256,6 +265,8 @@ namespace Stubs
         void Escrever(string s)
         {
             Console.WriteLine("[terminal " + Numero + "] " + s);
+            var e = Escreveu;
+            if (e != null) e(s);
         }
     }
 }

@@ -1118,14 +1118,16 @@ namespace Brimeno.Inner.Comunicacao
             }
         }
 
-        /// <summary>
-        /// A socket the library closes itself is reported disconnected as well, which also clears
-        /// InnerAtual so that the terminal is registered again when it reconnects.
-        /// </summary>
         private void TratarFalhaDeConexao()
         {
             FinalizarComunicacaoInner();
-            VerificarInnerOffLine();
+            // A socket the library closes itself is reported disconnected too, once, while this
+            // connection is still the terminal's; that clears InnerAtual for its reconnection.
+            InnerClientConexao registrado;
+            if (Equipamento.getInstanceInners().TryGetValue(this.numeroInner, out registrado) && registrado.InnerAtual == this)
+            {
+                Equipamento.getInstanceInnerInterface().RaiseDisconnected(this.numeroInner);
+            }
         }
 
         /// <summary>
