@@ -162,16 +162,18 @@ namespace Brimeno.ComunicacaoBio.Biometria
 
         /// <summary>
         /// Emulated Light layout: ASCII card at offset 1, which is 8 bytes, then two 400-byte
-        /// templates at 27 and 427, in an 844-byte frame. It takes the byte templates and ignores
-        /// TemplateString.
+        /// templates at 27 and 427, in an 844-byte frame. Like the other layouts it reads the
+        /// string or the byte templates as TemplateString says, and a missing second template
+        /// repeats the first.
         /// </summary>
         private byte[] TemplateLight(AbstractRequisicao requisicao)
         {
             byte[] aux = new byte[844];
             byte[] Cartao = new byte[8];
             
-            Array.Copy(requisicao.bTemplate1, 0, aux, 27, 400);
-            Array.Copy(requisicao.bTemplate2, 0, aux, 427, 400);
+            VerificaTemplate2(requisicao);
+            Array.Copy(requisicao.TemplateString ? Utils.FormarTemplate(requisicao.Template1) : requisicao.bTemplate1, 0, aux, 27, 400);
+            Array.Copy(requisicao.TemplateString ? Utils.FormarTemplate(requisicao.Template2) : requisicao.bTemplate2, 0, aux, 427, 400);
             Cartao = System.Text.Encoding.Default.GetBytes(requisicao.Usuario.PadLeft(8, '0').ToCharArray());
             // Resize cuts or pads with zeros to exactly 8 bytes, in case the card is longer than 8
             // digits.

@@ -66,11 +66,12 @@ namespace Brimeno.ComunicacaoBio.Biometria
                 ComandoResposta         = 0XF0;
 
                 // A string template is padded with '0' to 512 hex characters, which gives 256
-                // bytes. A byte template is padded with zeros to 256.
+                // bytes. A byte template is padded with zeros to 256. A missing second template
+                // (null or empty) gives the one-template frame.
                 Byte[] template1        = requisicao.TemplateString  ? Utils.FormarTemplate(requisicao.Template1.PadRight(512, '0')) 
                                             : requisicao.bTemplate1 != null && requisicao.bTemplate1.Length > 0 ? CompletaTemplate(requisicao.bTemplate1) : requisicao.bTemplate1;
 
-                Byte[] template2        = requisicao.TemplateString  ? Utils.FormarTemplate(requisicao.Template2.PadRight(512, '0')) 
+                Byte[] template2        = requisicao.TemplateString  ? (string.IsNullOrEmpty(requisicao.Template2) ? null : Utils.FormarTemplate(requisicao.Template2.PadRight(512, '0')))
                                             : requisicao.bTemplate2 != null && requisicao.bTemplate2.Length > 0 ? CompletaTemplate(requisicao.bTemplate2) : requisicao.bTemplate2;
 
                 Byte[] command          = new byte[] { 2 };
