@@ -1,7 +1,9 @@
 // Stand-in for one Inner terminal (a device, not rebuilt here): plays one terminal over TCP against
-// the library's listener (Brimeno.Inner, number mode).
-// Start: mono Terminal.exe [numero] [porta] [host]; each one unset falls back to TERMINAL_NUMERO,
-// TERMINAL_PORTA, TERMINAL_HOST, then 1, 3570, 127.0.0.1. It connects, and connects again 1 s after
+// the library's listener (Brimeno.Inner, number or IP mode).
+// Start: mono Terminal.exe [numero] [porta] [host] [local]; each one unset falls back to
+// TERMINAL_NUMERO, TERMINAL_PORTA, TERMINAL_HOST, TERMINAL_LOCAL, then 1, 3570, 127.0.0.1, any.
+// local is the address its socket is bound to (127.0.0.2, 127.0.0.3, ...), so that several
+// terminals can be told apart by IP on one machine. It connects, and connects again 1 s after
 // the host closes its socket (or refuses it).
 // On its own it answers:
 //   a read (command > 0xC7): 216 with its number (23 data bytes: [0] number-1 mod 100,
@@ -30,6 +32,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
@@ -38,7 +41,7 @@ namespace Stubs
     public class Terminal
     {
         public readonly int Numero;
-        readonly string host;
+        readonly string host, local;
         readonly int porta;
         TcpClient cliente;
         Thread laco;
@@ -56,18 +59,19 @@ namespace Stubs
         /// <summary>Every line it writes, as it writes it.</summary>
         public event Action<string> Escreveu;
 
-        public Terminal(int numero, int porta = 3570, string host = "127.0.0.1")
+        public Terminal(int numero, int porta = 3570, string host = "127.0.0.1", string local = null)
         {
             Numero = numero;
             this.porta = porta;
             this.host = host;
+            this.local = local;
         }
 
         static void Main(string[] args)
         {
             Func<int, string, string, string> arg = (i, env, padrao) =>
                 args.Length > i ? args[i] : Environment.GetEnvironmentVariable(env) ?? padrao;
-            var t = new Terminal(int.Parse(arg(0, "TERMINAL_NUMERO", "1")), int.Parse(arg(1, "TERMINAL_PORTA", "3570")), arg(2, "TERMINAL_HOST", "127.0.0.1"));
+            var t = new Terminal(int.Parse(arg(0, "TERMINAL_NUMERO", "1")), int.Parse(arg(1, "TERMINAL_PORTA", "3570")), arg(2, "TERMINAL_HOST", "127.0.0.1"), arg(3, "TERMINAL_LOCAL", null));
             t.Modulo = ModuloBio.DoAmbiente();
             t.Conectar();
             string linha;
@@ -86,7 +90,8 @@ namespace Stubs
                 {
                     try
                     {
-                        var c = new TcpClient(host, porta) { NoDelay = true };
+                        var c = new TcpClient(new IPEndPoint(local == null ? IPAddress.Any : IPAddress.Parse(local), 0)) { NoDelay = true };
+                        try { c.Connect(host, porta); } catch (SocketException) { c.Close(); throw; }
                         lock (this) { cliente = c; faltam = 0; pedacos = null; aguardandoAck = 0; }
                         Escrever("conectado a " + host + ":" + porta);
                         Ler(c);
