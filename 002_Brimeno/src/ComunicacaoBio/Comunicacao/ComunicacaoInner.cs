@@ -311,8 +311,9 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
                 else
                 {
                     inner.EstadoAtual = inner.ProximoEstado;
-                    // A reply counts as success, so the send retry counter starts over.
+                    // A reply counts as success, so the send and timeout retry counters start over.
                     inner.TentativasEnvioComando = 0;
+                    inner.TentativasTimeout = 0;
                 }
             }
 
@@ -373,6 +374,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
                 if (inner != null && e.Comando != 10)
                 {
                     inner.TentativasEnvioComando = 0;
+                    inner.TentativasTimeout = 0;
                     // The ping timer restarts only when the ack answers an online ping that was
                     // followed by the usual post-ping state.
                     if (inner.EstadoAnterior is Estados.PingOnline && inner.ProximoEstado == inner.EstadoSubsequentePingOnLine)

@@ -350,8 +350,8 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
             InnerAtual.ComandoEnvio = comando;
 
             // In direct test mode a fresh entry has no biometria yet, so one is created and the
-            // settings state is chosen from it. Outside test mode no state is set here, and the
-            // entry keeps whatever state Iniciar finds on it.
+            // settings state is chosen from it. Outside test mode the settings go through the
+            // EnviarAjusteBio state.
             if (TesteDireto)
             {
                 if (InnerAtual.biometria == null)
@@ -360,8 +360,11 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
                     InnerAtual.biometria.Ajustes = InnerAtual.PacoteEnvio;
                     InnerAtual.Direto = true;
                     InnerAtual.biometria.DefinirEstadoAjustesBio(InnerAtual);
+                    InnerAtual.EstadoAtual = InnerAtual.EstadoProcesso;
                 }
             }
+            else
+                DefinirAjusteTeste(InnerAtual);
             Iniciar(InnerAtual);
         }
 
@@ -475,10 +478,8 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
                 tmpDadosInner.EstadoProcesso = Estados.ValidarConexao.getInstance();
                 IniciarPacote(tmpDadosInner);
                 Maquina.getInstance().ListInner.Add(tmpDadosInner);
-                // Executando is set before Iniciar is called, unlike the other paths, which call
-                // Iniciar only when Executando is false.
-                Maquina.getInstance().Executando = true;
-                Maquina.getInstance().Iniciar();
+                if (!Maquina.getInstance().Executando)
+                    Maquina.getInstance().Iniciar();
 
             }
             else if (!(tmpDadosInner.EstadoAtual is Estados.ValidarConexao))
@@ -604,10 +605,9 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
                         break;
                     }
 
-                // Bio500 builds the same list type as Bio250.
                 case TipoUsuariosSemDigital.Bio500:
                     {
-                        Objeto = new Biometria.Usuarios.Bio250();
+                        Objeto = new Biometria.Usuarios.Bio500();
                         break;
                     }
 
@@ -741,6 +741,19 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
         #endregion
 
 
+
+        /// <summary>
+        /// Puts the terminal (known or not) in the connection check: Conectado once it is
+        /// connected, error 16 each wait period until then.
+        /// </summary>
+        public void ValidarConexao(int numeroInner)
+        {
+            Entidades.EquipamentoInner dadosInner = new Entidades.EquipamentoInner();
+            dadosInner.Numero = numeroInner;
+            dadosInner.EstadoProcesso = Estados.ValidarConexao.getInstance();
+            dadosInner.EstadoAtual = dadosInner.EstadoProcesso;
+            Iniciar(dadosInner);
+        }
 
         /// <summary>
         /// Each nonzero value is a terminal number that gets a keep-alive. Zero entries are

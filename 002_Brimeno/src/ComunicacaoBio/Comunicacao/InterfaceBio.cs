@@ -283,6 +283,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
 
         public void ValidarConexao(int numeroInner)
         {
+            formar.ValidarConexao(numeroInner);
         }
     }
 }

@@ -131,9 +131,9 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
             finally
             {
                 // The list is always cleared and the port closed, whether the loop ended normally
-                // or by error.
+                // or by error; in online mode the port is the caller's and stays open.
                 getInstance().ListInner.Clear();
-                if (getInstance().comunicacao != null)
+                if (getInstance().comunicacao != null && !ModoOnline)
                     getInstance().comunicacao.FecharPortaComunicacao();
             }
         }
@@ -144,6 +144,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
             if (comunicacao == null)
             {
                 comunicacao = new ComunicacaoInner(ref innerInterface);
+                comunicacao.Inicializar();
             }
         }
 

@@ -29,8 +29,8 @@ namespace Brimeno.Inner.Estados
                 {
                     int numeroBilhete = Utils.RetornaNumero(Utils.Sonumeros(pacote[5].ToString()) + Utils.Sonumeros(pacote[6].ToString()));
                     // An unknown type throws KeyNotFoundException; it is logged below and gives
-                    // false.
-                    BilhetesAbstract bilhete = Utils.DicionarioTipoBilhete()[numeroBilhete];
+                    // false. A biometric reply (first byte 13, online mode) goes as an online ticket.
+                    BilhetesAbstract bilhete = pacote[5] == 13 ? BilheteOnline.getInstance() : Utils.DicionarioTipoBilhete()[numeroBilhete];
                     return bilhete.Verificar(pacote, innerCliente);
                 }
                 return false;

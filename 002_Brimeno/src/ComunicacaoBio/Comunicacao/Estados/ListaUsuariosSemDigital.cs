@@ -24,7 +24,9 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
             inner.ProximoEstado = FinalizarProcesso.getInstance();
             inner.EstadoAnterior = this;
 
-            this.ValidarRetorno(Maquina.getInstance().comunicacao.EnviarDados(inner.Numero, inner.biometria.UsuariosSemDigital.Comando, inner.biometria.UsuariosSemDigital.PacoteUsuarios(), posicao), inner, this);
+            // The packet is built first: building it may set the command (Bio250).
+            byte[] pacote = inner.biometria.UsuariosSemDigital.PacoteUsuarios();
+            this.ValidarRetorno(Maquina.getInstance().comunicacao.EnviarDados(inner.Numero, inner.biometria.UsuariosSemDigital.Comando, pacote, posicao), inner, this);
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
 		}
 		
 		/// <summary>
-		/// Raises the event first, then marks the machine idle and queues this terminal for
+		/// Raises the event first, then ends the job (FinalizarMaquina) and queues this terminal for
 		/// removal; if parsing throws, neither step runs and error code 11 is raised instead.
 		/// </summary>
 		public override void Processar(EquipamentoInner inner){
@@ -33,7 +33,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
 					inner.Numero, 
 					ListaUsuariosInner(inner)					
 					);
-				Maquina.getInstance().Executando = false;
+				Utils.FinalizarMaquina(inner);
 				Maquina.getInstance().InnerRemover.Add(inner.Numero);
 			}catch(Exception e){
 				InterfaceBio.getInstance().RaiseErro(inner.Numero, 11, "Erro ao tratar lista de usuário sem digital ", e.Message);
@@ -43,8 +43,8 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
 		
 		/// <summary>
 		/// Cuts the packet into fixed-size BCD fields, two digits per byte, so 8 digits take 4
-		/// bytes. The loop stops after an empty user or when the packet runs out; that empty entry
-		/// is still added to the list.
+		/// bytes, zero pairs kept and leading zeros dropped. The loop stops after an empty user (a
+		/// slot of 0xFF or zeros) or when the packet runs out; that empty entry is not added.
 		/// </summary>
 		List<String> ListaUsuariosInner(EquipamentoInner inner){
 			String usuario = "";
@@ -52,10 +52,11 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
 			byte[] pacote = inner.Pacote;
 			
 			do{
-				usuario = inner.biometria.BCDToDecSub( DeslocaArrayBytes(ref pacote, inner.biometria.UsuariosSemDigital.QuantidadeDigitos / 2) , 0);
+				usuario = BitConverter.ToString( DeslocaArrayBytes(ref pacote, inner.biometria.UsuariosSemDigital.QuantidadeDigitos / 2) ).Replace("-", "");
               	// Splitting on non-digits and joining keeps only the digits of the decoded value.
-              	usuario = String.Join("", Regex.Split( usuario, @"[^\d]")); 
-				lista.Add(usuario);
+              	usuario = String.Join("", Regex.Split( usuario, @"[^\d]")).TrimStart('0'); 
+				if (usuario != "")
+					lista.Add(usuario);
 			}while(usuario != "" && pacote.Count() > 0);
 			
 			return lista;

@@ -20,6 +20,13 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
 
         public override void Processar(EquipamentoInner inner)
         {
+            // A terminal already connected leaves at once, as a new connection does (OnConnected).
+            if (Maquina.getInstance().comunicacao.InnerInterface.Conectado(inner.Numero))
+            {
+                inner.AguardaComando = DateTime.Now;
+                inner.EstadoAtual = ManterConexao.getInstance();
+                InterfaceBio.getInstance().RaiseConectado(inner.Numero);
+            }
             // Abs also trips the timeout if the clock has moved backwards past the limit.
             if (Math.Abs(DateTime.Now.Subtract(inner.AguardaComando).TotalSeconds) > Maquina.getInstance().TempoEspera)
             {
