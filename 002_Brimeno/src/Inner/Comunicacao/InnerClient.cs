@@ -386,9 +386,13 @@ namespace Brimeno.Inner.Comunicacao
 
         private void GerarTimeout()
         {
-            Equipamento.getInstanceInners()[this.numeroInner].InnerAtual.pacoteDados.BufferSaida.Limpar();
-            Equipamento.getInstanceInners()[this.numeroInner].Estado = Estados.Pronto.getInstance();
-            Equipamento.getInstanceInnerInterface().RaiseTimeout(Convert.ToInt32(this.numeroInner), this.comandoEsperado);
+            InnerClientConexao conexao = this.comunicacaoIp ? Equipamento.getInstanceInnersIP()[this.ip] : Equipamento.getInstanceInners()[this.numeroInner];
+            conexao.InnerAtual.pacoteDados.BufferSaida.Limpar();
+            conexao.Estado = Estados.Pronto.getInstance();
+            if (this.comunicacaoIp)
+                Equipamento.getInstanceInnerInterfaceIP().RaiseTimeout(this.ip, this.comandoEsperado);
+            else
+                Equipamento.getInstanceInnerInterface().RaiseTimeout(Convert.ToInt32(this.numeroInner), this.comandoEsperado);
             this.pacotesJaLidos = new byte[0];
         }
 
@@ -1124,7 +1128,12 @@ namespace Brimeno.Inner.Comunicacao
             // A socket the library closes itself is reported disconnected too, once, while this
             // connection is still the terminal's; that clears InnerAtual for its reconnection.
             InnerClientConexao registrado;
-            if (Equipamento.getInstanceInners().TryGetValue(this.numeroInner, out registrado) && registrado.InnerAtual == this)
+            if (this.comunicacaoIp)
+            {
+                if (Equipamento.getInstanceInnersIP().TryGetValue(this.ip, out registrado) && registrado.InnerAtual == this)
+                    Equipamento.getInstanceInnerInterfaceIP().RaiseDisconnected(this.ip);
+            }
+            else if (Equipamento.getInstanceInners().TryGetValue(this.numeroInner, out registrado) && registrado.InnerAtual == this)
             {
                 Equipamento.getInstanceInnerInterface().RaiseDisconnected(this.numeroInner);
             }

@@ -203,8 +203,7 @@ namespace Brimeno.Inner.Comunicacao
                 Equipamento.getInstanceInnerInterfaceIP().RaiseDisconnected(inner);
             }
 
-            // The number-keyed collection is cleared, while the IP-keyed one is only iterated.
-            Equipamento.getInstanceInners().Clear();
+            Equipamento.getInstanceInnersIP().Clear();
             Console.WriteLine("DispararDesconexao");
         }
 

@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Brimeno.Inner.Comunicacao;
+using Brimeno.Inner.Interface;
+using Stubs;
+using Xunit;
+
+// Jobs T7-T10: InnerIPInterface (IP mode), BlockingInterface, AssincronaInterface and the logs,
+// against the terminal stand-in (stubs/Terminal) on 127.0.0.1. The listeners and terminal tables
+// are static, so these run in the Transporte collection, one at a time, on ports 35721-35729 with
+// terminals 21-29 (in IP mode bound to 127.0.0.21-29).
+[Collection("Transporte")]
+public class ModosTests
+{
+    /// <summary>The events and the stand-ins' lines as text ("Ack 127.0.0.21 16", "[21] -> ...").</summary>
+    private class Linhas : IDisposable
+    {
+        private readonly List<string> linhas = new List<string>();
+        private readonly List<Terminal> terminais = new List<Terminal>();
+
+        public void Anotar(string linha)
+        {
+            lock (linhas) linhas.Add(linha);
+        }
+
+        public Terminal Terminal(int numero, int porta, string local = null)
+        {
+            var t = new Terminal(numero, porta, "127.0.0.1", local);
+            t.Escreveu += l => Anotar("[" + numero + "] " + l);
+            terminais.Add(t);
+            t.Conectar();
+            return t;
+        }
+
+        /// <summary>Waits up to 5 s for the line and takes it off.</summary>
+        public void Esperar(string linha)
+        {
+            for (DateTime fim = DateTime.Now.AddSeconds(5); DateTime.Now < fim; Thread.Sleep(10))
+                lock (linhas)
+                    if (linhas.Remove(linha)) return;
+            lock (linhas) Assert.Fail("sem \"" + linha + "\" em: " + string.Join(" | ", linhas));
+        }
+
+        public bool Viu(string linha)
+        {
+            lock (linhas) return linhas.Contains(linha);
+        }
+
+        public void Dispose()
+        {
+            foreach (Terminal t in terminais) t.Fechar();
+        }
+    }
+
+    private static string Hex(byte[] b)
+    {
+        return BitConverter.ToString(b).Replace("-", "");
+    }
+
+    private static InnerIPInterface InnerIP(Linhas l, int porta)
+    {
+        var ip = new InnerIPInterface();
+        ip.OnConnected += (s, e) => l.Anotar("Connected " + e.IP);
+        ip.OnDisconnected += (s, e) => l.Anotar("Disconnected " + e.IP);
+        ip.OnAck += (s, e) => l.Anotar("Ack " + e.IP + " " + e.Comando);
+        ip.OnNack += (s, e) => l.Anotar("Nack " + e.IP + " " + e.Comando);
+        ip.OnTimeout += (s, e) => l.Anotar("Timeout " + e.IP + " " + e.Comando);
+        ip.OnData += (s, e) => l.Anotar("Data " + e.IP + " " + e.Comando + " " + Hex(e.Pacote));
+        ip.OnTicket += (s, e) =>
+        {
+            e.RespondeuAck = e.Pacote[1] == 1;
+            l.Anotar("Ticket " + e.IP + " " + Hex(e.Pacote.Take(3).ToArray()));
+        };
+        Assert.True(ip.InitComm(porta));
+        return ip;
+    }
+
+    [Fact]
+    public void T7_ModoIP_TerminaisPeloIP()
+    {
+        using (var l = new Linhas())
+        {
+            InnerIPInterface ip = InnerIP(l, 35721);
+            try
+            {
+                Terminal t = l.Terminal(21, 35721, "127.0.0.21");
+                l.Terminal(22, 35721, "127.0.0.22");
+                l.Esperar("Connected 127.0.0.21");
+                l.Esperar("Connected 127.0.0.22");
+
+                byte[] d = { 1, 2, 3 };
+                Assert.True(ip.SendData("127.0.0.21", 16, ref d));
+                l.Esperar("Ack 127.0.0.21 16");
+                Assert.Equal(d, t.UltimosDados);
+                t.Executar("resposta nack");
+                Assert.True(ip.SendData("127.0.0.21", 17, ref d, 0));
+                l.Esperar("Nack 127.0.0.21 17");
+
+                t.Executar("data 0102");
+                t.Executar("data 0304");
+                Assert.True(ip.ReceiveData("127.0.0.21", 0xD0, 4));
+                l.Esperar("Data 127.0.0.21 208 01020304");
+
+                Assert.True(ip.SendResponse("127.0.0.21", 0x41));
+                l.Esperar("[21] <- resposta 41E6");
+
+                t.Executar("ticket 0 AA");
+                l.Esperar("Ticket 127.0.0.21 0000AA");
+                t.Executar("ticket 1 BB");
+                l.Esperar("Ticket 127.0.0.21 0001BB");
+                l.Esperar("[21] <- resposta 06E6");
+                t.Executar("ticket 10 CC");
+                l.Esperar("Ticket 127.0.0.21 0100CC");
+                l.Esperar("[21] <- resposta 06E6");
+                Assert.False(l.Viu("[21] <- resposta 06E6"));
+                byte[] bilhete = null;
+                Assert.True(ip.ReceiveDataNoResponse("127.0.0.21", 0xCC, ref bilhete, 0));
+                Assert.Equal("0000AA", Hex(bilhete).Substring(0, 6));
+
+                Assert.True(ip.RemoverConexao("127.0.0.22"));
+                l.Esperar("Disconnected 127.0.0.22");
+                l.Esperar("Connected 127.0.0.22");
+                Assert.True(ip.SendData("127.0.0.22", 18, ref d));
+                l.Esperar("Ack 127.0.0.22 18");
+            }
+            finally
+            {
+                Assert.True(ip.FinishComm());
+            }
+            l.Esperar("Disconnected 127.0.0.21");
+            l.Esperar("Disconnected 127.0.0.22");
+        }
+    }
+
+    [Fact]
+    public void ModoIP_SemRespostaDaTimeoutNoEnvioSeguinteELiberaOTerminal()
+    {
+        using (var l = new Linhas())
+        {
+            InnerIPInterface ip = InnerIP(l, 35722);
+            try
+            {
+                Terminal t = l.Terminal(23, 35722, "127.0.0.23");
+                l.Esperar("Connected 127.0.0.23");
+                t.Executar("resposta nada");
+                byte[] d = { 1 };
+                Assert.True(ip.SendData("127.0.0.23", 21, ref d));
+                Thread.Sleep(1700);
+                Assert.False(ip.SendData("127.0.0.23", 22, ref d));
+                l.Esperar("Timeout 127.0.0.23 21");
+                t.Executar("resposta ack");
+                Assert.True(ip.SendData("127.0.0.23", 23, ref d));
+                l.Esperar("Ack 127.0.0.23 23");
+            }
+            finally
+            {
+                ip.FinishComm();
+            }
+        }
+    }
+
+    [Fact]
+    public void ModoIP_FinishCommEsqueceOsTerminaisEDeixaOsDoModoNumero()
+    {
+        using (var l = new Linhas())
+        {
+            var numero = new InnerInterface();
+            numero.OnConnected += (s, e) => l.Anotar("Connected " + e.NumeroInner);
+            Assert.True(numero.InitComm(35724));
+            InnerIPInterface ip = InnerIP(l, 35723);
+            try
+            {
+                l.Terminal(24, 35723, "127.0.0.24");
+                l.Terminal(25, 35724);
+                l.Esperar("Connected 127.0.0.24");
+                l.Esperar("Connected 25");
+                Assert.True(ip.FinishComm());
+                l.Esperar("Disconnected 127.0.0.24");
+                Assert.True(numero.Conectado(25));
+                Assert.True(ip.FinishComm());
+                Thread.Sleep(200);
+                Assert.False(l.Viu("Disconnected 127.0.0.24"));
+            }
+            finally
+            {
+                numero.FinishComm();
+            }
+        }
+    }
+}
