@@ -29,7 +29,7 @@ using System.Text;
 
 namespace Stubs
 {
-    public class ModuloBio
+    public partial class ModuloBio
     {
         public enum Familia { Emulado, Light, NaoEmulado, Nitgen, Cama, Sagem }
 
@@ -105,6 +105,7 @@ namespace Stubs
         /// <summary>A command the terminal took: a request (120/140), an insert (121/131) or a match (123).</summary>
         public void Comando(byte comando, byte[] dados)
         {
+            if (ComandoExtra(comando, dados)) return;
             if (comando != (Antiga ? 120 : 140) && comando != (Emulado ? 121 : 131) && comando != 123) return;
             comandoPedido = comando;
             pedido = dados;
@@ -114,7 +115,8 @@ namespace Stubs
         /// <summary>The data for a read the module answers (poll, record, list page, sensor template), else null.</summary>
         public byte[] Ler(byte comando, int tamanho)
         {
-            byte[] r;
+            byte[] r = LerExtra(comando, tamanho);
+            if (r != null) return r;
             if (comando == (Antiga ? 220 : 240)) r = Responder(tamanho);
             else if (comando == (Emulado ? 221 : 231) || comando == 222 || comando == 223) r = leitura;
             else return null;
@@ -213,7 +215,7 @@ namespace Stubs
                     if (dedo == null) return 0;
                     return (byte)(Ajustar(pedido).SequenceEqual(dedo) ? 1 : 2);
             }
-            return 0;
+            return TratarExtra(tipo);
         }
 
         void Inserir(byte[] d)

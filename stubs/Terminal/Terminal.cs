@@ -159,7 +159,7 @@ namespace Stubs
         bool Tratar(List<byte> buf)
         {
             if (buf.Count < 2) return false;
-            if (buf[1] == 0xE6 || (aguardandoAck != 0 && buf[0] == 6 && buf[1] == aguardandoAck))
+            if (buf[1] == 0xE6 || (buf[0] == 6 && buf[1] > 0xC7))
             {
                 byte[] r = Tirar(buf, 2);
                 Escrever("<- resposta " + Hex(r));
@@ -234,6 +234,8 @@ namespace Stubs
             if (Modulo != null) Modulo.Comando(comando, d);
             if (resposta == "ack") Enviar(6, 6, 0, comando, 0);
             else if (resposta == "nack") Enviar(0x15, 0x15, 0, comando, 0);
+            byte[] bilhete = Modulo == null ? null : Modulo.Bilhete();
+            if (bilhete != null) Quadro(0xE6, bilhete);
         }
 
         void Quadro(byte comando, byte[] d)
