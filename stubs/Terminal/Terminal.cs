@@ -159,6 +159,8 @@ namespace Stubs
         bool Tratar(List<byte> buf)
         {
             if (buf.Count < 2) return false;
+            // A response, also one to an earlier frame that comes late: no frame from the host is
+            // 06xx bytes long.
             if (buf[1] == 0xE6 || (buf[0] == 6 && buf[1] > 0xC7))
             {
                 byte[] r = Tirar(buf, 2);
