@@ -60,6 +60,13 @@ public class ModosTests
         return BitConverter.ToString(b).Replace("-", "");
     }
 
+    /// <summary>Asks again every 10 ms for up to 5 s until the answer is true.</summary>
+    private static void Ate(Func<bool> condicao)
+    {
+        for (DateTime fim = DateTime.Now.AddSeconds(5); !condicao(); Thread.Sleep(10))
+            Assert.True(DateTime.Now < fim, "sem resposta em 5 s");
+    }
+
     private static InnerIPInterface InnerIP(Linhas l, int porta)
     {
         var ip = new InnerIPInterface();
@@ -187,6 +194,51 @@ public class ModosTests
             finally
             {
                 numero.FinishComm();
+            }
+        }
+    }
+
+    [Fact]
+    public void T8_BloqueanteConfirmaBilheteLidoPrimeiroEnviaELe()
+    {
+        var b = new BlockingInterface();
+        using (var l = new Linhas())
+        {
+            Assert.True(b.InitComm(35725));
+            try
+            {
+                Terminal t = l.Terminal(26, 35725);
+                Ate(() => b.Conectado(26));
+                byte[] r = null;
+                t.Executar("ticket 0 " + "01".PadLeft(32, '0'));
+                Ate(() => b.ReceiveData(26, 0xCC, ref r, 0));
+                Assert.Equal("01", Hex(r).Substring(34, 2));
+                Assert.True(b.SendResponse(26, 6));
+                l.Esperar("[26] <- resposta 06E6");
+
+                byte[] d = { 1, 2, 3 };
+                Assert.True(b.SendData(26, 16, ref d));
+                Assert.Equal(new byte[] { 1, 2, 3 }, t.UltimosDados);
+                t.Executar("resposta nack");
+                Assert.False(b.SendData(26, 17, ref d));
+                t.Executar("data 0102");
+                t.Executar("data 0304");
+                Assert.True(b.ReceiveData(26, 0xD0, ref r, 4));
+                Assert.Equal("01020304", Hex(r));
+
+                t.Executar("ticket 10 AA");
+                Ate(() => b.ReceiveData(26, 0xCF, ref r, 0));
+                Assert.Equal("0100AA", Hex(r));
+                t.Executar("ticket 0 " + "02".PadLeft(32, '0'));
+                Ate(() => b.ReceiveDataNoResponse(26, 0xCC, ref r, 0));
+                Assert.Equal("02", Hex(r).Substring(34, 2));
+                Assert.True(b.SendResponse(26, 6));
+                l.Esperar("[26] <- resposta 06E6");
+                l.Esperar("[26] <- resposta 06E6");
+            }
+            finally
+            {
+                Assert.True(b.FinishComm());
             }
         }
     }

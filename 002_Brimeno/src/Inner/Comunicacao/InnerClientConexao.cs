@@ -15,7 +15,8 @@ namespace Brimeno.Inner.Comunicacao
         int numeroInnerAguardando;
         byte comandoEsperado;
         byte[] dadosComando;
-        bool finalizado;
+        // No exchange is pending on a new connection, so a ticket read first can be acknowledged.
+        bool finalizado = true;
         bool resultadoFinalizado;
 
 

@@ -226,9 +226,9 @@ namespace Brimeno.Inner.Interface
                 flag = this.InnerExiste(numeroInner);
                 if (flag)
                 {
-                    // Offline records are cleared before the switch, so the 0xCC branch indexes an
-                    // empty list, throws, and returns false through the catch.
-                    this.LimparBilhetesLidos(numeroInner);
+                    // Offline records are cleared before any read but the offline one, which takes
+                    // the first unread record and marks it read, as ReceiveDataNoResponse does.
+                    if (comando != 0xcc) this.LimparBilhetesLidos(numeroInner);
                     switch (comando)
                     {
                         case 0xcf:
@@ -236,7 +236,7 @@ namespace Brimeno.Inner.Interface
                             break;
 
                         case 0xcc:
-                            flag = this.VerificarBilheteOffline(ref pacote, listaBilhetes.RegistroOffLine[0].BilheteOffLine);
+                            flag = this.ReceiveDataNoResponse(numeroInner, comando, ref pacote, tamanhoResposta);
                             break;
 
                         default:
