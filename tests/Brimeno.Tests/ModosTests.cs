@@ -242,4 +242,49 @@ public class ModosTests
             }
         }
     }
+
+    /// <summary>Polls VerificaRetorno until it has a reply for the command; gives its result.</summary>
+    private static bool Retorno(AssincronaInterface a, int numero, byte comando, out byte[] pacote)
+    {
+        byte[] r = null;
+        bool valido = false, ok = false;
+        Ate(() => { ok = a.VerificaRetorno(numero, comando, ref r, ref valido); return valido; });
+        pacote = r;
+        return ok;
+    }
+
+    [Fact]
+    public void T9_AssincronaEnviaLeEVerificaRetorno()
+    {
+        var a = new AssincronaInterface();
+        using (var l = new Linhas())
+        {
+            Assert.True(a.InitComm(35726));
+            try
+            {
+                Terminal t = l.Terminal(28, 35726);
+                Ate(() => a.Conectado);
+                byte[] d = { 1, 2, 3 }, r;
+                Assert.True(a.SendData(28, 16, ref d));
+                Assert.True(Retorno(a, 28, 16, out r));
+                t.Executar("resposta nack");
+                Assert.True(a.SendData(28, 17, ref d));
+                Assert.False(Retorno(a, 28, 17, out r));
+
+                t.Executar("data 0102");
+                t.Executar("data 0304");
+                Assert.True(a.ReceiveData(28, 0xD0, 4));
+                Assert.True(Retorno(a, 28, 0xD0, out r));
+                Assert.Equal("01020304", Hex(r));
+
+                t.Executar("ticket 10 AA");
+                Ate(() => a.ReceiveData(28, 0xCF, ref r, 0));
+                Assert.Equal("0100AA", Hex(r));
+            }
+            finally
+            {
+                Assert.True(a.FinishComm());
+            }
+        }
+    }
 }
