@@ -287,4 +287,45 @@ public class ModosTests
             }
         }
     }
+
+    /// <summary>
+    /// The paths are the code's own strings: on Windows C:\Temp and LocalLog\date; under Mono (no
+    /// MONO_IOMAP) names with backslashes in them, the error logs in the current folder.
+    /// </summary>
+    [Fact]
+    public void T10_LogDoSocketEDeErrosQuandoLigados()
+    {
+        string pasta = Path.Combine(Path.GetTempPath(), "modos-" + Guid.NewGuid().ToString("N"));
+        string atual = Directory.GetCurrentDirectory();
+        Configuracoes c = Equipamento.getInstanceConfiguracao();
+        Directory.CreateDirectory(pasta);
+        Directory.SetCurrentDirectory(pasta);
+        c.IsGravarLog = c.IsGravarLogErro = true;
+        c.LocalLog = Path.Combine(pasta, "logs");
+        using (var l = new Linhas())
+        {
+            InnerIPInterface ip = InnerIP(l, 35729);
+            try
+            {
+                l.Terminal(29, 35729, "127.0.0.29");
+                l.Esperar("Connected 127.0.0.29");
+                byte[] d = { 1, 2, 3 };
+                Assert.True(ip.SendData("127.0.0.29", 16, ref d));
+                l.Esperar("Ack 127.0.0.29 16");
+                Assert.False(ip.SendData("127.0.0.99", 16, ref d));
+
+                string socket = c.LocalLog + "\\" + DateTime.Now.ToString("yyyyMMdd") + "\\\\Log_Inner_127_0_0_29.txt";
+                Assert.Contains("|127_0_0_29|R|5|06-06-00-10-00", File.ReadAllText(socket));
+                Assert.Contains("127.0.0.99", File.ReadAllText(@"C:\Temp\logErros.txt"));
+            }
+            finally
+            {
+                ip.FinishComm();
+                c.IsGravarLog = c.IsGravarLogErro = false;
+                c.LocalLog = null;
+                Directory.SetCurrentDirectory(atual);
+                Directory.Delete(pasta, true);
+            }
+        }
+    }
 }
