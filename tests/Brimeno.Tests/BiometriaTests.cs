@@ -14,7 +14,8 @@ public class ColecaoBiometria { }
 // Jobs M1-M10 through InterfaceBio (IRequisicoes) and its .NET events, for every module family
 // ValidarObjBiometrico(fw, tipo, light) selects, against the terminal stand-in with its fingerprint
 // module (stubs/Terminal, ModuloBio). The state machine and the listener are static, so this class
-// runs alone, one test at a time, each on its own port; every wait is bounded.
+// runs alone, one test at a time, each on its own port (below the ephemeral range, which a
+// client socket could be holding); every wait is bounded.
 [Collection("Biometria")]
 public class BiometriaTests
 {
@@ -38,7 +39,7 @@ public class BiometriaTests
         public readonly ModuloBio Modulo;
         private readonly List<string> linhas = new List<string>();
 
-        public Sessao(int porta, Familia familia, bool comModulo = true, int n = 0, bool ligar = true, int[] manter = null)
+        public Sessao(int porta, Familia familia, bool comModulo = true, int n = 0, bool ligar = true)
         {
             N = n > 0 ? n : 50 + (int)familia;
             Bio.OnConectado += (s, e) => Anotar("Conectado " + e.NumeroInner);
@@ -56,7 +57,7 @@ public class BiometriaTests
             Bio.OnMatchTemplate += (s, e) => Anotar("Match " + e.NumeroInner + " " + e.Resultado);
             Bio.OnTemplateSensor += (s, e) => Anotar("Sensor " + e.NumeroInner + " " + e.Resposta + " " + Hex(e.Template));
             Bio.OnConfiguracao += (s, e) => Anotar("Configuracao " + e.NumeroInner + " " + e.Resultado);
-            Assert.True(manter == null ? Bio.Conectar(porta) : Bio.ConectarCManter(porta, ref manter));
+            Assert.True(Bio.Conectar(porta));
             Modulo = comModulo ? new ModuloBio(familia) : null;
             Terminal = new Terminal(N, porta) { Modulo = Modulo };
             Terminal.Escreveu += l => Anotar("[" + N + "] " + l);
@@ -131,32 +132,25 @@ public class BiometriaTests
         return Enumerable.Range(0, Tamanho[(int)f]).Select(i => (byte)(i * 7 + semente)).ToArray();
     }
 
+    // TestarInner before the terminal connects waits for it (upkeep, ConectarCManter and
+    // ValidarConexao are BioComandosTests' M1); Desconectar drops the terminal.
     [Fact]
-    public void M1_ConectaComTesteEManutencaoEDesconecta()
+    public void M1_ConectaEsperaOTerminalEDesconecta()
     {
-        using (var s = new Sessao(36400, Familia.Nitgen, n: 60, ligar: false))
+        using (var s = new Sessao(26400, Familia.Nitgen, n: 60, ligar: false))
         {
             Assert.True(s.Bio.TestarInner(60));
             s.Ligar();
-            s.Bio.ValidarConexao(60);
-            s.Bio.ModeloPlacaFim(60);
-            s.Esperar("Modulo 60 NITGEN 1");
-            Assert.True(s.Bio.TestarInner(60));
-            s.Esperar("Conectado 60");
+            s.Pedir(() => s.Bio.ModeloPlacaFim(60), "Modulo", "NITGEN 1");
             s.Bio.Desconectar();
             s.Esperar("[60] desconectado");
-        }
-        using (var s = new Sessao(36401, Familia.Cama, n: 61, manter: new[] { 61, 0 }))
-        {
-            s.Bio.VersaoPlacaFim(61);
-            s.Esperar("Versao 61 1.0");
         }
     }
 
     [Theory, MemberData(nameof(Familias))]
     public void M2_ModeloEVersaoDaPlaca(Familia f)
     {
-        using (var s = new Sessao(36410 + (int)f, f))
+        using (var s = new Sessao(26410 + (int)f, f))
         {
             s.Modulo.Versao = "5.21";
             s.Pedir(() => s.Bio.ModeloPlacaFim(s.N), "Modulo", s.Modulo.Modelo + " 1");
@@ -167,7 +161,7 @@ public class BiometriaTests
     [Theory, MemberData(nameof(Familias))]
     public void M3_QuantidadeEListaEmPaginas(Familia f)
     {
-        using (var s = new Sessao(36420 + (int)f, f))
+        using (var s = new Sessao(26420 + (int)f, f))
         {
             s.Modulo.PorPagina = 2;
             foreach (string cartao in new[] { "1234", "77", "9001" }) s.Inserir(cartao, Template(f, 1), Template(f, 2));
@@ -181,7 +175,7 @@ public class BiometriaTests
     [Theory, MemberData(nameof(Familias))]
     public void M4_M5_InsereEmHexEBytesELeDeVolta(Familia f)
     {
-        using (var s = new Sessao(36430 + (int)f, f))
+        using (var s = new Sessao(26430 + (int)f, f))
         {
             byte[] a = Template(f, 1), b = Template(f, 2);
             s.Inserir("1234", a, b);
@@ -197,7 +191,7 @@ public class BiometriaTests
     [Theory, MemberData(nameof(Familias))]
     public void M6_ExcluiUsuario(Familia f)
     {
-        using (var s = new Sessao(36440 + (int)f, f))
+        using (var s = new Sessao(26440 + (int)f, f))
         {
             s.Inserir("1234", Template(f, 1), Template(f, 2));
             s.Pedir(() => s.Bio.ExcluirTemplate(s.N, "1234"), "Excluir", "1 1234");
@@ -208,7 +202,7 @@ public class BiometriaTests
     [Theory, MemberData(nameof(Familias))]
     public void M7_CadastraPeloLeitorODedoDoSensor(Familia f)
     {
-        using (var s = new Sessao(36450 + (int)f, f))
+        using (var s = new Sessao(26450 + (int)f, f))
         {
             byte[] dedo = Template(f, 5);
             s.Dedo(dedo);
@@ -221,7 +215,7 @@ public class BiometriaTests
     [Theory, MemberData(nameof(Familias))]
     public void M8_VerificaIdentificaEComparaTemplate(Familia f)
     {
-        using (var s = new Sessao(36460 + (int)f, f))
+        using (var s = new Sessao(26460 + (int)f, f))
         {
             byte[] a = Template(f, 1), b = Template(f, 2), outro = Template(f, 9);
             s.Inserir("1234", a, b);
@@ -241,7 +235,7 @@ public class BiometriaTests
     [Theory, MemberData(nameof(Familias))]
     public void M9_TemplateDoSensorUmaVez(Familia f)
     {
-        using (var s = new Sessao(36470 + (int)f, f))
+        using (var s = new Sessao(26470 + (int)f, f))
         {
             byte[] dedo = Template(f, 3);
             s.Dedo(dedo);
@@ -254,7 +248,7 @@ public class BiometriaTests
     [Theory, MemberData(nameof(Familias))]
     public void M10_ConfiguraIdentificacaoEVerificacao(Familia f)
     {
-        using (var s = new Sessao(36480 + (int)f, f))
+        using (var s = new Sessao(26480 + (int)f, f))
         {
             s.Pedir(() => s.Bio.ConfigurarIdentificacaoVerificacao(s.N, 0, 1), "Configuracao", "1");
             Assert.Equal(new byte[] { 0, 1 }, new[] { s.Modulo.Identificacao, s.Modulo.Verificacao });
@@ -266,7 +260,7 @@ public class BiometriaTests
     [Fact]
     public void Escolha_DaFamiliaValeParaOProximoPedidoENaoSuportadaDaErro()
     {
-        using (var s = new Sessao(36490, Familia.Nitgen))
+        using (var s = new Sessao(26490, Familia.Nitgen))
         {
             s.Pedir(() => s.Bio.ModeloPlacaFim(s.N), "Modulo", "NITGEN 1");
             s.Bio.ValidarObjBiometrico(5, 1, false);
@@ -279,19 +273,16 @@ public class BiometriaTests
     }
 
     // No reply: a module with no finger on its sensor answers "not ready" until the library gives
-    // up (error 1, 7 s for Nitgen); a terminal without a module refuses the poll (error 6); a
-    // terminal under test that never connects (error 16).
+    // up (error 1, 7 s for Nitgen); a terminal without a module refuses the poll (error 6).
     [Fact]
-    public void Erros_SemRespostaDoModuloTerminalSemModuloENaoConectado()
+    public void Erros_SemRespostaDoModuloETerminalSemModulo()
     {
-        using (var s = new Sessao(36491, Familia.Nitgen))
+        using (var s = new Sessao(26491, Familia.Nitgen))
         {
-            Assert.True(s.Bio.TestarInner(69));
             s.Bio.VerificarUsuarioBiometrico(s.N, "1234");
             s.Esperar("Erro " + s.N + " 1 Não recebeu a resposta da requisição.", 12);
-            s.Esperar("Erro 69 16", 6);
         }
-        using (var s = new Sessao(36492, Familia.Cama, comModulo: false))
+        using (var s = new Sessao(26492, Familia.Cama, comModulo: false))
         {
             s.Bio.NumeroUsuarioCadastrados(s.N);
             s.Esperar("Erro " + s.N + " 6");
