@@ -13,7 +13,7 @@ public class ColecaoBioComandos { }
 
 // Jobs M1 (upkeep), M11-M15 through InterfaceBio and its .NET events, against the terminal
 // stand-in with a Nitgen fingerprint module (stubs/Terminal). The state machine and the listener
-// are static, so this class runs alone, one test at a time, each on its own port (366xx) with its
+// are static, so this class runs alone, one test at a time, each on its own port (266xx, below the ephemeral range) with its
 // own terminal numbers (80-89); every wait is bounded.
 [Collection("BioComandos")]
 public class BioComandosTests
@@ -105,7 +105,7 @@ public class BioComandosTests
     [Fact]
     public void M13_ComandoComESemDadosELeituraDeDados()
     {
-        using (var s = new Bio(36600))
+        using (var s = new Bio(26600))
         {
             Terminal t = s.Terminal(80);
             s.Interface.EnviarComando(80, 20);
@@ -126,7 +126,7 @@ public class BioComandosTests
     [Fact]
     public void M11_ListaSemDigitalDeCadaTipoVaiEVolta()
     {
-        using (var s = new Bio(36601))
+        using (var s = new Bio(26601))
         {
             s.Terminal(81);
             var tipos = new[] { TipoUsuariosSemDigital.Bio250, TipoUsuariosSemDigital.Bio500, TipoUsuariosSemDigital.Bio1000, TipoUsuariosSemDigital.BioVariavel };
@@ -149,7 +149,7 @@ public class BioComandosTests
     [Fact]
     public void M12_AjustesDeCadaModuloChegamAoTerminal()
     {
-        using (var s = new Bio(36602))
+        using (var s = new Bio(26602))
         {
             Terminal t = s.Terminal(82);
             // Each packet goes out reversed (MontarEnviarAjustesBio), Nitgen as 133, the others as 132.
@@ -168,7 +168,7 @@ public class BioComandosTests
             Assert.Equal("070605", Hex(t.Modulo.Ajustes));
         }
         // In the step-by-step test mode the settings go as request 61 and the poll reads the result.
-        using (var s = new Bio(36603))
+        using (var s = new Bio(26603))
         {
             Terminal t = s.Terminal(83);
             s.Interface.DefinirTesteDireto(true);
@@ -183,7 +183,7 @@ public class BioComandosTests
     [Fact]
     public void M14_TestePassoAPasso()
     {
-        using (var s = new Bio(36604))
+        using (var s = new Bio(26604))
         {
             Terminal t = s.Terminal(84);
             s.Interface.DefinirTesteDireto(false);
@@ -224,7 +224,7 @@ public class BioComandosTests
         var minha = new InnerInterface();
         var bilhetes = new List<string>();
         minha.OnTicket += (o, e) => { lock (bilhetes) bilhetes.Add(Hex(e.Pacote)); };
-        using (var s = new Bio(36605, online: minha))
+        using (var s = new Bio(26605, online: minha))
         {
             Terminal t = s.Terminal(85);
             t.Modulo.Online = true;
@@ -253,7 +253,7 @@ public class BioComandosTests
     [Fact]
     public void M1_ManutencaoTesteEValidacaoDaConexao()
     {
-        using (var s = new Bio(36606, manter: new[] { 86, 0 }))
+        using (var s = new Bio(26606, manter: new[] { 86, 0 }))
         {
             s.Terminal(86);
             s.Terminal(87);
@@ -275,7 +275,7 @@ public class BioComandosTests
     [Fact]
     public void Erro_TimeoutsContamDeNovoAposUmaResposta()
     {
-        using (var s = new Bio(36607))
+        using (var s = new Bio(26607))
         {
             Terminal t = s.Terminal(89);
             // A command left unanswered gives a timeout when the next one is sent 1.5 s later; the

@@ -10,7 +10,7 @@ using Xunit;
 
 // Jobs T7-T10: InnerIPInterface (IP mode), BlockingInterface, AssincronaInterface and the logs,
 // against the terminal stand-in (stubs/Terminal) on 127.0.0.1. The listeners and terminal tables
-// are static, so these run in the Transporte collection, one at a time, on ports 35721-35729 with
+// are static, so these run in the Transporte collection, one at a time, on ports 25721-25729 with
 // terminals 21-29 (in IP mode bound to 127.0.0.21-29).
 [Collection("Transporte")]
 public class ModosTests
@@ -90,11 +90,11 @@ public class ModosTests
     {
         using (var l = new Linhas())
         {
-            InnerIPInterface ip = InnerIP(l, 35721);
+            InnerIPInterface ip = InnerIP(l, 25721);
             try
             {
-                Terminal t = l.Terminal(21, 35721, "127.0.0.21");
-                l.Terminal(22, 35721, "127.0.0.22");
+                Terminal t = l.Terminal(21, 25721, "127.0.0.21");
+                l.Terminal(22, 25721, "127.0.0.22");
                 l.Esperar("Connected 127.0.0.21");
                 l.Esperar("Connected 127.0.0.22");
 
@@ -147,10 +147,10 @@ public class ModosTests
     {
         using (var l = new Linhas())
         {
-            InnerIPInterface ip = InnerIP(l, 35722);
+            InnerIPInterface ip = InnerIP(l, 25722);
             try
             {
-                Terminal t = l.Terminal(23, 35722, "127.0.0.23");
+                Terminal t = l.Terminal(23, 25722, "127.0.0.23");
                 l.Esperar("Connected 127.0.0.23");
                 t.Executar("resposta nada");
                 byte[] d = { 1 };
@@ -176,12 +176,12 @@ public class ModosTests
         {
             var numero = new InnerInterface();
             numero.OnConnected += (s, e) => l.Anotar("Connected " + e.NumeroInner);
-            Assert.True(numero.InitComm(35724));
-            InnerIPInterface ip = InnerIP(l, 35723);
+            Assert.True(numero.InitComm(25724));
+            InnerIPInterface ip = InnerIP(l, 25723);
             try
             {
-                l.Terminal(24, 35723, "127.0.0.24");
-                l.Terminal(25, 35724);
+                l.Terminal(24, 25723, "127.0.0.24");
+                l.Terminal(25, 25724);
                 l.Esperar("Connected 127.0.0.24");
                 l.Esperar("Connected 25");
                 Assert.True(ip.FinishComm());
@@ -204,10 +204,10 @@ public class ModosTests
         var b = new BlockingInterface();
         using (var l = new Linhas())
         {
-            Assert.True(b.InitComm(35725));
+            Assert.True(b.InitComm(25725));
             try
             {
-                Terminal t = l.Terminal(26, 35725);
+                Terminal t = l.Terminal(26, 25725);
                 Ate(() => b.Conectado(26));
                 byte[] r = null;
                 t.Executar("ticket 0 " + "01".PadLeft(32, '0'));
@@ -259,10 +259,10 @@ public class ModosTests
         var a = new AssincronaInterface();
         using (var l = new Linhas())
         {
-            Assert.True(a.InitComm(35726));
+            Assert.True(a.InitComm(25726));
             try
             {
-                Terminal t = l.Terminal(28, 35726);
+                Terminal t = l.Terminal(28, 25726);
                 Ate(() => a.Conectado);
                 byte[] d = { 1, 2, 3 }, r;
                 Assert.True(a.SendData(28, 16, ref d));
@@ -304,10 +304,10 @@ public class ModosTests
         c.LocalLog = Path.Combine(pasta, "logs");
         using (var l = new Linhas())
         {
-            InnerIPInterface ip = InnerIP(l, 35729);
+            InnerIPInterface ip = InnerIP(l, 25729);
             try
             {
-                l.Terminal(29, 35729, "127.0.0.29");
+                l.Terminal(29, 25729, "127.0.0.29");
                 l.Esperar("Connected 127.0.0.29");
                 byte[] d = { 1, 2, 3 };
                 Assert.True(ip.SendData("127.0.0.29", 16, ref d));

@@ -91,7 +91,7 @@ public class TransporteTests
     [Fact]
     public void T1_IdentificaPeloNumeroEFinishCommDesconecta()
     {
-        using (var h = new Host(35711))
+        using (var h = new Host(25711))
         {
             h.Terminal(7);
             Assert.True(h.Inner.Conectado(7));
@@ -104,7 +104,7 @@ public class TransporteTests
     [Fact]
     public void T2_EnviaComandoEOutroDeMaisDe500BytesEmPedacos()
     {
-        using (var h = new Host(35712))
+        using (var h = new Host(25712))
         {
             Terminal t = h.Terminal(2);
             byte[] curto = { 1, 2, 3 };
@@ -124,7 +124,7 @@ public class TransporteTests
     [Fact]
     public void T3_LeituraRemontadaDeDoisQuadrosEComDadosNoPedido()
     {
-        using (var h = new Host(35713))
+        using (var h = new Host(25713))
         {
             Terminal t = h.Terminal(3);
             t.Executar("data 0102");
@@ -142,7 +142,7 @@ public class TransporteTests
     [Fact]
     public void T4_SendResponseChegaAoTerminal()
     {
-        using (var h = new Host(35714))
+        using (var h = new Host(25714))
         {
             h.Terminal(4);
             Assert.True(h.Inner.SendResponse(4, 0x41));
@@ -153,7 +153,7 @@ public class TransporteTests
     [Fact]
     public void T5_BilhetesSoConfirmadosQuandoOHandlerPedeEGuardadosParaLeitura()
     {
-        using (var h = new Host(35715))
+        using (var h = new Host(25715))
         {
             Terminal t = h.Terminal(5);
             t.Executar("ticket 0 AA");
@@ -182,7 +182,7 @@ public class TransporteTests
     [Fact]
     public void T6_RemoverConexaoDerrubaSoAqueleTerminalQueVoltaEOQueFechaDesconecta()
     {
-        using (var h = new Host(35716))
+        using (var h = new Host(25716))
         {
             h.Terminal(6);
             Terminal outro = h.Terminal(16);
@@ -204,7 +204,7 @@ public class TransporteTests
     [Fact]
     public void Nack_ComandoRecusadoELiberaOProximo()
     {
-        using (var h = new Host(35717))
+        using (var h = new Host(25717))
         {
             Terminal t = h.Terminal(17);
             t.Executar("resposta nack");
@@ -220,7 +220,7 @@ public class TransporteTests
     [Fact]
     public void Timeout_ComandoSemRespostaNoEnvioSeguinte()
     {
-        using (var h = new Host(35718))
+        using (var h = new Host(25718))
         {
             Terminal t = h.Terminal(18);
             t.Executar("resposta nada");
@@ -238,8 +238,8 @@ public class TransporteTests
     [Fact]
     public void SocketNaoIdentificadoEFechadoSemAfetarOTerminalQueSeIdentificouDepois()
     {
-        using (var h = new Host(35719))
-        using (var mudo = new TcpClient("127.0.0.1", 35719))
+        using (var h = new Host(25719))
+        using (var mudo = new TcpClient("127.0.0.1", 25719))
         {
             Thread.Sleep(200);
             h.Terminal(19);
