@@ -22,14 +22,14 @@ public class BioComandosTests
     /// InterfaceBio on a port (its own or, online, the caller's InnerInterface) with the events
     /// kept as text lines ("OK 80 20"), and stand-in terminals whose lines go there too.
     /// </summary>
-    private class Bio : IDisposable
+    private class Bio : Esperas, IDisposable
     {
         public readonly InterfaceBio Interface = new InterfaceBio();
         private readonly int porta;
-        private readonly List<string> linhas = new List<string>();
         private readonly List<Terminal> terminais = new List<Terminal>();
 
         public Bio(int porta, int[] manter = null, InnerInterface online = null)
+            : base(true, x => !x.StartsWith("[") || x.Contains("<-"))
         {
             this.porta = porta;
             var b = Interface;
@@ -62,29 +62,6 @@ public class BioComandosTests
             t.Conectar();
             Esperar("Conectado " + n);
             return t;
-        }
-
-        private void Anotar(string linha)
-        {
-            lock (linhas) linhas.Add(linha);
-        }
-
-        /// <summary>Waits up to the given seconds for a line starting with the text and takes it off.</summary>
-        public string Esperar(string inicio, int segundos = 5)
-        {
-            for (DateTime fim = DateTime.Now.AddSeconds(segundos); DateTime.Now < fim; Thread.Sleep(10))
-                lock (linhas)
-                {
-                    string l = linhas.FirstOrDefault(x => x.StartsWith(inicio));
-                    if (l != null && linhas.Remove(l)) return l;
-                }
-            lock (linhas) Assert.Fail("sem \"" + inicio + "\" em: " + string.Join(" | ", linhas.Where(x => !x.StartsWith("[") || x.Contains("<-"))));
-            return null;
-        }
-
-        public int Contar(string inicio)
-        {
-            lock (linhas) return linhas.Count(x => x.StartsWith(inicio));
         }
 
         public void Dispose()

@@ -31,15 +31,15 @@ public class BiometriaTests
     /// One InterfaceBio connected on a port with a terminal (number 50 + family) whose module plays
     /// the family; the events are kept as text lines ("Verificacao 53 1") for Esperar.
     /// </summary>
-    private class Sessao : IDisposable
+    private class Sessao : Esperas, IDisposable
     {
         public readonly InterfaceBio Bio = new InterfaceBio();
         public readonly int N;
         public readonly Terminal Terminal;
         public readonly ModuloBio Modulo;
-        private readonly List<string> linhas = new List<string>();
 
         public Sessao(int porta, Familia familia, bool comModulo = true, int n = 0, bool ligar = true)
+            : base(true, x => !x.StartsWith("["))
         {
             N = n > 0 ? n : 50 + (int)familia;
             Bio.OnConectado += (s, e) => Anotar("Conectado " + e.NumeroInner);
@@ -69,29 +69,6 @@ public class BiometriaTests
         {
             Terminal.Conectar();
             Esperar("Conectado " + N);
-        }
-
-        private void Anotar(string linha)
-        {
-            lock (linhas) linhas.Add(linha);
-        }
-
-        /// <summary>Waits up to the given seconds for a line starting with the text and takes it off.</summary>
-        public string Esperar(string inicio, int segundos = 5)
-        {
-            for (DateTime fim = DateTime.Now.AddSeconds(segundos); DateTime.Now < fim; Thread.Sleep(10))
-                lock (linhas)
-                {
-                    string l = linhas.FirstOrDefault(x => x.StartsWith(inicio));
-                    if (l != null && linhas.Remove(l)) return l;
-                }
-            lock (linhas) Assert.Fail("sem \"" + inicio + "\" em: " + string.Join(" | ", linhas.Where(x => !x.StartsWith("["))));
-            return null;
-        }
-
-        public bool Viu(string inicio)
-        {
-            lock (linhas) return linhas.Any(x => x.StartsWith(inicio));
         }
 
         /// <summary>Runs a request and checks the line of the event it raises, e.g. ("Excluir", "1 1234").</summary>

@@ -16,15 +16,9 @@ using Xunit;
 public class ModosTests
 {
     /// <summary>The events and the stand-ins' lines as text ("Ack 127.0.0.21 16", "[21] -> ...").</summary>
-    private class Linhas : IDisposable
+    private class Linhas : Esperas, IDisposable
     {
-        private readonly List<string> linhas = new List<string>();
         private readonly List<Terminal> terminais = new List<Terminal>();
-
-        public void Anotar(string linha)
-        {
-            lock (linhas) linhas.Add(linha);
-        }
 
         public Terminal Terminal(int numero, int porta, string local = null)
         {
@@ -33,20 +27,6 @@ public class ModosTests
             terminais.Add(t);
             t.Conectar();
             return t;
-        }
-
-        /// <summary>Waits up to 5 s for the line and takes it off.</summary>
-        public void Esperar(string linha)
-        {
-            for (DateTime fim = DateTime.Now.AddSeconds(5); DateTime.Now < fim; Thread.Sleep(10))
-                lock (linhas)
-                    if (linhas.Remove(linha)) return;
-            lock (linhas) Assert.Fail("sem \"" + linha + "\" em: " + string.Join(" | ", linhas));
-        }
-
-        public bool Viu(string linha)
-        {
-            lock (linhas) return linhas.Contains(linha);
         }
 
         public void Dispose()

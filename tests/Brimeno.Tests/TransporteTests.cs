@@ -22,12 +22,11 @@ public class TransporteTests
     /// One InnerInterface listening on a port, with its events and the stand-ins' lines kept as
     /// text ("Connected 7", "[7] -> 0606001000") for Esperar to find.
     /// </summary>
-    private class Host : IDisposable
+    private class Host : Esperas, IDisposable
     {
         public readonly InnerInterface Inner = new InnerInterface();
         public bool ConfirmarBilhetes;
         private readonly int porta;
-        private readonly List<string> linhas = new List<string>();
         private readonly List<Terminal> terminais = new List<Terminal>();
 
         public Host(int porta)
@@ -55,25 +54,6 @@ public class TransporteTests
             t.Conectar();
             Esperar("Connected " + numero);
             return t;
-        }
-
-        private void Anotar(string linha)
-        {
-            lock (linhas) linhas.Add(linha);
-        }
-
-        /// <summary>Waits up to 5 s for the line and takes it off, so the same line can be waited again.</summary>
-        public void Esperar(string linha)
-        {
-            for (DateTime fim = DateTime.Now.AddSeconds(5); DateTime.Now < fim; Thread.Sleep(10))
-                lock (linhas)
-                    if (linhas.Remove(linha)) return;
-            lock (linhas) Assert.Fail("sem \"" + linha + "\" em: " + string.Join(" | ", linhas));
-        }
-
-        public bool Viu(string linha)
-        {
-            lock (linhas) return linhas.Contains(linha);
         }
 
         public void Dispose()
