@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 using BriraTro;
 using Mono.Data.Sqlite;
 using Xunit;
@@ -9,7 +12,7 @@ using Xunit;
 // class's tests one at a time).
 public class BriraTroTests : IDisposable
 {
-    private readonly string pasta = Path.Combine(Path.GetTempPath(), "briratro-" + Guid.NewGuid().ToString("N"));
+    private readonly string pasta = Path.Combine(Path.GetTempPath(), "briratro " + Guid.NewGuid().ToString("N"));
 
     public BriraTroTests()
     {
@@ -64,21 +67,42 @@ public class BriraTroTests : IDisposable
         return linhas;
     }
 
+    /// <summary>
+    /// Runs the program's entry point with these arguments, as its command line does, and
+    /// dismisses each box it shows; returns the boxes' texts (read from Mono's MessageBoxForm).
+    /// </summary>
+    private static List<string> Executar(params string[] args)
+    {
+        var caixas = new List<string>();
+        var vistas = new HashSet<Form>();
+        var programa = new Thread(() => typeof(Template).Assembly.EntryPoint.Invoke(null, new object[] { args }));
+        programa.SetApartmentState(ApartmentState.STA);
+        programa.Start();
+        for (DateTime fim = DateTime.Now.AddSeconds(30); programa.IsAlive && DateTime.Now < fim; Thread.Sleep(100))
+            foreach (Form caixa in Application.OpenForms)
+                if (vistas.Add(caixa))
+                {
+                    caixas.Add((string)caixa.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(caixa));
+                    caixa.BeginInvoke((Action)caixa.Close);
+                    break;
+                }
+        Assert.False(programa.IsAlive);
+        return caixas;
+    }
+
     [Fact]
     public void CapturaDuasVezesEGravaOsTemplatesDoCartaoEmCadaTerminal()
     {
         Leitor("L1", 200);
         string banco = Banco();
-        var digital = new Template { banco = banco, senha = "senha", usuario = "1234", listInner = new List<int> { 1, 2 } };
-        digital.Template1 = LeitoLM.CapturarBio();
-        digital.Template2 = LeitoLM.CapturarBio();
-        digital.SalvarDados();
+        Assert.Equal(new[] { "To utilize your index finger of the right hand for biometric capture.", "To utilize your index finger of the right hand for biometric capture again." },
+            Executar("2", banco.Replace(" ", "*"), "senha", "1234", "1", "2"));
 
-        Assert.Equal(512, digital.Template1.Length);
-        Assert.StartsWith("010203", digital.Template1);
-        Assert.EndsWith("C8" + new string('0', 112), digital.Template1);
         var usuarios = Linhas(banco, "SELECT Cartao, Template1 = Template2 AND length(Template1) = 512 FROM UsuariosBioLM");
         Assert.Equal(new[] { "0000000000001234|1" }, usuarios);
+        string template = Linhas(banco, "SELECT Template1, 0 FROM UsuariosBioLM")[0].Split('|')[0];
+        Assert.StartsWith("010203", template);
+        Assert.EndsWith("C8" + new string('0', 112), template);
         string codigo = Linhas(banco, "SELECT Codigo, 0 FROM UsuariosBioLM")[0].Split('|')[0];
         Assert.Equal(new[] { codigo + "|0" }, Linhas(banco, "SELECT CodigoUsuario, 0 FROM Bio01"));
         Assert.Equal(new[] { codigo + "|0" }, Linhas(banco, "SELECT CodigoUsuario, 0 FROM Bio02"));
@@ -106,21 +130,26 @@ public class BriraTroTests : IDisposable
     }
 
     [Fact]
-    public void ErrosDaCapturaChegamComAMensagem()
+    public void ErrosChegamAoUsuarioNumaCaixa()
     {
+        string banco = Banco();
         Leitor(null, 10);
-        Assert.Equal("Not found the biometric device.", Assert.Throws<Exception>(() => LeitoLM.CapturarBio()).Message);
+        Assert.Equal(new[] { "Not found the biometric device." }, Executar("2", banco, "senha", "1234"));
         Leitor("L1", -1);
-        Assert.Equal("Reading timeout of biometric.", Assert.Throws<Exception>(() => LeitoLM.CapturarBio()).Message);
-        Leitor("L1", 257);
-        Assert.Throws<ArgumentException>(() => LeitoLM.CapturarBio());
+        Assert.Equal(new[] { "Reading timeout of biometric." }, Executar("2", banco, "senha", "1234"));
+        Leitor("L1", 10);
+        string semBanco = Path.Combine(pasta, "nao.mdb");
+        Assert.Equal(new[] { "To utilize your index finger of the right hand for biometric capture.", "Could not find file '" + semBanco + "'." },
+            Executar("2", semBanco, "senha", "1234"));
+        Assert.Equal(new[] { "Erro Index was outside the bounds of the array." }, Executar("2", banco, "senha"));
+        Assert.Empty(Linhas(banco, "SELECT Cartao, 0 FROM UsuariosBioLM"));
     }
 
     [Fact]
-    public void BancoQueNaoAbreFalha()
+    public void TemplateDeMaisDe256BytesNaoPassa()
     {
-        var digital = new Template { banco = Path.Combine(pasta, "nao.mdb"), usuario = "1", listInner = new List<int>() };
-        Assert.ThrowsAny<Exception>(() => digital.SalvarDados());
+        Leitor("L1", 257);
+        Assert.Throws<ArgumentException>(() => LeitoLM.CapturarBio());
     }
 
     [Fact]
