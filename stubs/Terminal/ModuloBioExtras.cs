@@ -10,7 +10,8 @@
 // requests the library awaits as tickets in that mode (count, list, user record, delete, enrol,
 // verify, identify, sensor template, insert) are answered at once, after the ack, with a ticket of
 // 22 bytes: 13, the request, the result, the family (0 for the old Nitgen), then the fields the
-// poll reply would carry. Model, version, configuration, settings and match are still polled.
+// poll reply would carry, but identify gives the card as 16 ASCII digits, as the library reads it.
+// Model, version, configuration, settings and match are still polled.
 using System;
 using System.Linq;
 
@@ -77,6 +78,7 @@ namespace Stubs
             b[2] = r[Resultado];
             b[3] = Antiga ? (byte)0 : r[0];
             Array.Copy(r, Campos, b, 4, Math.Min(r.Length - Campos, b.Length - 4));
+            if (tipo == 31 && !Antiga && b[2] == 1) Ascii(DeBcd(r.Skip(Campos).Take(8)), 16).CopyTo(b, 4);
             Escrever("bilhete " + HexTexto(b));
             return b;
         }

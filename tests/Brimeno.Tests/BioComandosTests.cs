@@ -44,6 +44,9 @@ public class BioComandosTests
             b.OnIncluirUsuario += (s, e) => Anotar("Incluir " + e.NumeroInner + " " + e.Retorno + " " + e.Cartao);
             b.OnVerificacao += (s, e) => Anotar("Verificacao " + e.NumeroInner + " " + e.Resultado);
             b.OnExcluirUsuario += (s, e) => Anotar("Excluir " + e.NumeroInner + " " + e.Resposta + " " + e.Usuario);
+            b.OnIdentificacao += (s, e) => Anotar("Identificacao " + e.NumeroInner + " " + e.Resposta + " " + e.Cartao);
+            b.OnQuantidade += (s, e) => Anotar("Quantidade " + e.NumeroInner + " " + e.Quantidade);
+            b.OnTemplateUsuario += (s, e) => Anotar("Registro " + e.NumeroInner + " " + e.Resposta + " " + e.Usuario);
             if (online != null)
             {
                 Assert.True(online.InitComm(porta));
@@ -213,16 +216,22 @@ public class BioComandosTests
             Thread.Sleep(300);
             Assert.True(minha.Conectado(85));
             Assert.Equal(0, s.Contar("[85] desconectado"));
-            // Insert, verify and delete are answered by tickets (first byte 13).
+            // These requests are answered by tickets (first byte 13).
             byte[] t1 = Enumerable.Range(0, 404).Select(i => (byte)(i * 3)).ToArray(), t2 = new byte[0];
             s.Interface.InserirTemplate(85, "31", ref t1, ref t2);
             s.Esperar("Incluir 85 1 31");
             t.Executar("dedo " + Hex(t1));
             s.Interface.VerificarUsuarioBiometrico(85, "31");
             s.Esperar("Verificacao 85 1");
+            s.Interface.IdentificarUsuarioBiometrico(85);
+            Assert.Equal("Identificacao 85 1 0000000000000031", s.Esperar("Identificacao 85"));
+            s.Interface.NumeroUsuarioCadastrados(85);
+            Assert.Equal("Quantidade 85 1", s.Esperar("Quantidade 85"));
+            s.Interface.ReceberTemplate(85, "31");
+            s.Esperar("Registro 85 1 31");
             s.Interface.ExcluirTemplate(85, "31");
             s.Esperar("Excluir 85 1 31");
-            lock (bilhetes) Assert.Equal(3, bilhetes.Count(b => b.StartsWith("0D")));
+            lock (bilhetes) Assert.Equal(6, bilhetes.Count(b => b.StartsWith("0D")));
             Assert.True(minha.Conectado(85));
         }
     }

@@ -416,8 +416,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
         {
             BilheteBio bil = new BilheteBio();
             // Layout: byte 0 is the origin, byte 1 the request, byte 2 the response, and the
-            // Retorno bytes follow from byte 3. With 22 bytes, Retorno can hold up to 19 bytes
-            // before the index runs past the end.
+            // Retorno takes the 19 bytes that follow, from byte 3 to the end.
             bil.Requisicao = Convert.ToInt32(dados.GetValue(1));
             int pos = 2;
             bil.Resposta = dados[pos];

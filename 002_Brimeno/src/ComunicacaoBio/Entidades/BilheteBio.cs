@@ -10,10 +10,10 @@ namespace Brimeno.ComunicacaoBio.Entidades
     {
         private byte resposta;
         /// <summary>
-        /// Starts as a 14-byte buffer, but the setter can replace it with an array of any length or
-        /// null.
+        /// Starts as a 19-byte buffer (a 22-byte ticket after its 3 header bytes), but the setter
+        /// can replace it with an array of any length or null.
         /// </summary>
-        private Byte[] retorno = new Byte[14];
+        private Byte[] retorno = new Byte[19];
         private int requisicao;
 
         public byte Resposta

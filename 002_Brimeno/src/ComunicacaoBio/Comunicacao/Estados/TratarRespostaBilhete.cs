@@ -147,10 +147,9 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
 
                 Array.Reverse(tamanho);
 
-                // A status of 1 only records the size; the template itself is not reported to the
-                // caller from here.
+                // A status of 1 records the size; the record itself is read next, as when polled.
                 inner.biometria.TamanhoPacoteReceber = BitConverter.ToInt16(tamanho, 0);
-                ManterMaquina(inner);
+                inner.EstadoAtual = ReceberUsuarioBio.getInstance();
             }
             else
             {
@@ -174,8 +173,8 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
 
                     byte[] tamanho = new byte[2];
                     Array.Copy(inner.Pacote, posicao + 2, tamanho, 0, 2);
-                    // Unlike the template size, the page size is read in native order without a
-                    // reverse.
+                    // Big-endian, like the template size.
+                    Array.Reverse(tamanho);
                     inner.biometria.TamanhoPacoteReceber = BitConverter.ToInt16(tamanho, 0);
 
                     inner.EstadoAtual = ReceberListaUsuario.getInstance();
@@ -261,9 +260,10 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
             byte[] num = new byte[2];
 
             Array.Copy(inner.Pacote, posicao, num, 0, 2);
+            Array.Reverse(num);
 
             ManterMaquina(inner);
-            // Count is read in native byte order, as a signed value.
+            // Count is sent big-endian, as in the polled reply, and read as a signed value.
             InterfaceBio.getInstance().RaiseQuantidadeUsuarios(inner.Numero, BitConverter.ToInt16(num, 0));
         }
 
