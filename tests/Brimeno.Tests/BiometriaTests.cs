@@ -150,17 +150,22 @@ public class BiometriaTests
     }
 
     [Theory, MemberData(nameof(Familias))]
-    public void M4_M5_InsereEmHexEBytesELeDeVolta(Familia f)
+    public void M4_M5_InsereEmHexEBytesUmOuDoisELeDeVolta(Familia f)
     {
         using (var s = new Sessao(26430 + (int)f, f))
         {
             byte[] a = Template(f, 1), b = Template(f, 2);
             s.Inserir("1234", a, b);
             s.Pedir(() => s.Bio.InserirTemplate(s.N, "77", Hex(b), ""), "Incluir", "1 77");
+            s.Pedir(() => s.Bio.InserirTemplate(s.N, "88", Hex(a), Hex(b)), "Incluir", "1 88");
+            byte[] nenhum = null;
+            s.Pedir(() => s.Bio.InserirTemplate(s.N, "99", ref a, ref nenhum), "Incluir", "1 99");
 
             s.Pedir(() => s.Bio.ReceberTemplate(s.N, "1234"), "Template", "1 1234 " + Hex(a) + "," + Hex(b));
             // One template: the library repeats it as the second.
             s.Pedir(() => s.Bio.ReceberTemplate(s.N, "77"), "Template", "1 77 " + Hex(b) + "," + Hex(b));
+            s.Pedir(() => s.Bio.ReceberTemplate(s.N, "88"), "Template", "1 88 " + Hex(a) + "," + Hex(b));
+            s.Pedir(() => s.Bio.ReceberTemplate(s.N, "99"), "Template", "1 99 " + Hex(a) + "," + Hex(a));
             s.Pedir(() => s.Bio.ReceberTemplate(s.N, "55"), "Template", "2 55 ");
         }
     }
