@@ -43,7 +43,7 @@ public class TransporteTests
                 e.RespondeuAck = ConfirmarBilhetes;
                 Anotar("Ticket " + e.NumeroInner + " " + Hex(e.Pacote));
             };
-            Assert.True(Inner.InitComm(porta));
+            Assert.True(porta == 3570 ? Inner.InitComm() : Inner.InitComm(porta)); // 3570: the default
         }
 
         public Terminal Terminal(int numero)
@@ -71,7 +71,7 @@ public class TransporteTests
     [Fact]
     public void T1_IdentificaPeloNumeroEFinishCommDesconecta()
     {
-        using (var h = new Host(25711))
+        using (var h = new Host(3570))
         {
             h.Terminal(7);
             Assert.True(h.Inner.Conectado(7));
