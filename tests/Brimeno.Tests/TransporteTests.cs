@@ -194,6 +194,13 @@ public class TransporteTests
             t.Executar("resposta ack");
             Assert.True(h.Inner.SendData(17, 20, ref d));
             h.Esperar("Ack 17 20");
+
+            // A read with no frame queued is refused; the next command goes at once.
+            Assert.True(h.Inner.ReceiveData(17, 0xD1, 4));
+            h.Esperar("Nack 17 209");
+            Thread.Sleep(100);
+            Assert.True(h.Inner.SendData(17, 16, ref d));
+            h.Esperar("Ack 17 16");
         }
     }
 

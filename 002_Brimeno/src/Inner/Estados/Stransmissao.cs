@@ -125,8 +125,8 @@ namespace Brimeno.Inner.Estados
         {
             try
             {
-                // Only data replies are reassembled here; any other reply type is processed and
-                // reported as not consumed.
+                // Only data replies are reassembled here; any other reply type is processed, puts
+                // the terminal back in Pronto as in Transmissao, and is reported as not consumed.
                 if (tipoResposta.GetType() == typeof(TipoDados))
                 {
                     if (pacote[3] != innerAtual.ComandoEsperado)
@@ -141,7 +141,17 @@ namespace Brimeno.Inner.Estados
                     this.ProcessarPacoteComunicacaoInner(pacote, innerAtual);
                     return true;
                 }
-                tipoResposta.Processar(pacote, ref innerAtual);
+                if (tipoResposta.Processar(pacote, ref innerAtual))
+                {
+                    if (innerAtual.ComunicacaoIp)
+                    {
+                        Equipamento.getInstanceInnersIP()[innerAtual.Ip].Estado = Pronto.getInstance();
+                    }
+                    else
+                    {
+                        Equipamento.getInstanceInners()[innerAtual.NumeroInner].Estado = Pronto.getInstance();
+                    }
+                }
                 return false;
             }
             catch (Exception exception1)
