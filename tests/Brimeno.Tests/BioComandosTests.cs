@@ -57,9 +57,9 @@ public class BioComandosTests
             b.ValidarObjBiometrico(6, 0, false);
         }
 
-        public Terminal Terminal(int n)
+        public Terminal Terminal(int n, ModuloBio.Familia familia = ModuloBio.Familia.Nitgen)
         {
-            var t = new Terminal(n, porta) { Modulo = new ModuloBio(ModuloBio.Familia.Nitgen) };
+            var t = new Terminal(n, porta) { Modulo = new ModuloBio(familia) };
             t.Escreveu += l => Anotar("[" + n + "] " + l);
             terminais.Add(t);
             t.Conectar();
@@ -233,6 +233,21 @@ public class BioComandosTests
             s.Esperar("Excluir 85 1 31");
             lock (bilhetes) Assert.Equal(6, bilhetes.Count(b => b.StartsWith("0D")));
             Assert.True(minha.Conectado(85));
+
+            // The old Nitgen not emulated (fw 5) first asks the module's model, always polled,
+            // then the request, answered by ticket.
+            s.Interface.ValidarObjBiometrico(5, 0, false);
+            Terminal antiga = s.Terminal(86, ModuloBio.Familia.NaoEmulado);
+            antiga.Modulo.Online = true;
+            s.Interface.NumeroUsuarioCadastrados(86);
+            Assert.Equal("Quantidade 86 0", s.Esperar("Quantidade 86"));
+            s.Interface.InserirTemplate(86, "32", ref t1, ref t2);
+            s.Esperar("Incluir 86 1 32");
+            antiga.Executar("dedo " + Hex(t1));
+            s.Interface.VerificarUsuarioBiometrico(86, "32");
+            s.Esperar("Verificacao 86 1");
+            s.Interface.ExcluirTemplate(86, "32");
+            s.Esperar("Excluir 86 1 32");
         }
     }
 

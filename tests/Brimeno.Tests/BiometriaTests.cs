@@ -254,6 +254,19 @@ public class BiometriaTests
         }
     }
 
+    // An old Nitgen whose model code is not in the library's table counts as not light: the model
+    // request ends, and so does the next.
+    [Fact]
+    public void ModeloDesconhecido_ContaComoNaoLightEOPedidoSeguinteCorre()
+    {
+        using (var s = new Sessao(26493, Familia.Emulado))
+        {
+            s.Modulo.Modelo = "7";
+            s.Pedir(() => s.Bio.ModeloPlacaFim(s.N), "Modulo", "7 1");
+            s.Pedir(() => s.Bio.NumeroUsuarioCadastrados(s.N), "Quantidade", "0");
+        }
+    }
+
     // No reply: a module with no finger on its sensor answers "not ready" until the library gives
     // up (error 1, 7 s for Nitgen); a terminal without a module refuses the poll (error 6).
     [Fact]

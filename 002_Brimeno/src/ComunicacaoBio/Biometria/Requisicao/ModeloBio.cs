@@ -106,13 +106,14 @@ namespace Brimeno.ComunicacaoBio.Biometria.Requisicao
             try
             {
                 // An unknown model code throws KeyNotFoundException, and the catch treats it as
-                // not light while AguardandoModeloBio stays true.
+                // not light; either way the model is known and the wait ends.
                 inner.biometria.Light = light[inner.Pacote[posicao]];
                 inner.biometria.AguardandoModeloBio = false;
             }
             catch (System.Exception)
             {
                 inner.biometria.Light = false;
+                inner.biometria.AguardandoModeloBio = false;
             }
         }
 

@@ -61,8 +61,10 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
 
                 // While the reader model is still unknown, the stored previous-model request is
                 // sent instead of the pending one; VerificaRequisicaoAntiga guarantees it exists.
+                // Its reply is always polled, online too.
                 if (inner.biometria.AguardandoModeloBio)
                 {
+                    inner.ProximoEstado = SolicitarResposta.getInstance();
                     VerificaRequisicaoAntiga();
                     this.retorno = Maquina.getInstance().comunicacao.EnviarDados(inner.Numero, inner.biometria.ComandoRequisicao(),
                                     requisicaoBioAntiga.GerarRequisicao(inner.biometria), data);
