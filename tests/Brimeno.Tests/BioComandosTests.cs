@@ -185,8 +185,11 @@ public class BioComandosTests
             s.Esperar("Direto 84 140 Recebeu ACK");
             s.Interface.RespostaRequisicao(84);
             s.Esperar("Direto 84 240 0001");
+            // The whole record, of the size the reply announced: both templates to their ends.
             s.Interface.ReceberUsuarioDireto(84);
-            Assert.Contains(Hex(t1.Take(16).ToArray()), s.Esperar("Direto 84 231"));
+            string registro = s.Esperar("Direto 84 231");
+            Assert.Contains(Hex(t1.Take(16).ToArray()), registro);
+            Assert.Contains(Hex(t2.Skip(388).ToArray()), registro);
 
             t.Executar("dedo " + Hex(t2));
             s.Interface.ReceberTemplateSensorBio(84);

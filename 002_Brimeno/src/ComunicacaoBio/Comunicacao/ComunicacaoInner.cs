@@ -298,12 +298,16 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
                 {
                     // A direct response is handed to the current request only when the previous
                     // state was SolicitarResposta; in every direct case the terminal then goes
-                    // back to keeping the link alive.
-                    if (inner.EstadoAnterior is Estados.SolicitarResposta)
+                    // back to keeping the link alive. Under the machine's lock, so its loop never
+                    // runs the state the handler sets in between.
+                    lock (Maquina.getInstance())
                     {
-                        inner.requisicao.TratarRespostaDireta(inner);
+                        if (inner.EstadoAnterior is Estados.SolicitarResposta)
+                        {
+                            inner.requisicao.TratarRespostaDireta(inner);
+                        }
+                        inner.EstadoAtual = Estados.ManterConexao.getInstance();
                     }
-                    inner.EstadoAtual = Estados.ManterConexao.getInstance();
                     // Raises an event with the packet as hyphen-separated hex text; an empty
                     // packet gives an empty string.
                     InterfaceBio.getInstance().RaiseComandoDireto(e.NumeroInner, e.Comando, BitConverter.ToString(e.Pacote, 0));

@@ -725,6 +725,11 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
             Entidades.EquipamentoInner dadosInner = DefinirSolicitacaoAtual(numeroInner, RequisicaoBiometrica.ConfigurarIdentificacaoBio);
             dadosInner.EstadoProcesso = Estados.ReceberUsuarioBio.getInstance();
             dadosInner.EstadoAtual = dadosInner.EstadoProcesso;
+            // The record's size is the one the module's reply announced, kept on the terminal's
+            // biometria, which Iniciar replaces with this fresh one.
+            Entidades.EquipamentoInner anterior = Maquina.getInstance().ListInner.Find(delegate(Entidades.EquipamentoInner a) { return a.Numero == numeroInner; });
+            if (anterior != null && anterior.biometria != null)
+                dadosInner.biometria.TamanhoPacoteReceber = anterior.biometria.TamanhoPacoteReceber;
             Iniciar(dadosInner);
         }
 
