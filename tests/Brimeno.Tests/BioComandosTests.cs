@@ -214,7 +214,7 @@ public class BioComandosTests
             // Model is polled even online, and ends the machine's run: the caller's port stays open.
             s.Interface.ModeloPlacaFim(85);
             s.Esperar("Modulo 85 NITGEN 1");
-            // Online, a run ends with its job: the next job waits for the run's end.
+            // Online, a run ends with its job; once it has ended the caller's port is still open.
             for (int i = 0; i < 300 && Maquina.getInstance().ListInner.Count > 0; i++) Thread.Sleep(10);
             Thread.Sleep(300);
             Assert.True(minha.Conectado(85));

@@ -493,38 +493,43 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
             // This runs before the lookup, so a new entry already has biometria in direct mode
             // when it is added.
             DefinirTeste(InnerAtual);
-            Entidades.EquipamentoInner tmpDadosInner = Maquina.getInstance().ListInner.Find(delegate(Entidades.EquipamentoInner a) { return a.Numero == InnerAtual.Numero; });
-            if (tmpDadosInner == null)
+            // The lookup, the add and the start under the machine's lock: the end of a run
+            // clears the list under it too.
+            lock (Maquina.getInstance())
             {
-                // Biometric objects are loaded only once per entry, when the objeto collection is
-                // still empty.
-                if (InnerAtual.objeto.Count == 0)
-                    InnerAtual.CarregarObjetoBioMetrico(Light);
-                Maquina.getInstance().ListInner.Add(InnerAtual);
-            }
-            else
-            {
-                tmpDadosInner.TipoRequisicao = InnerAtual.TipoRequisicao;
-                tmpDadosInner.requisicao = InnerAtual.requisicao;
-                tmpDadosInner.EstadoAtual = InnerAtual.EstadoAtual;
-                tmpDadosInner.EstadoProcesso = InnerAtual.EstadoProcesso;
-                tmpDadosInner.Direto = InnerAtual.Direto;
-                tmpDadosInner.VersaoFirmware = InnerAtual.VersaoFirmware;
-                tmpDadosInner.Biometrico = InnerAtual.Biometrico;
-                tmpDadosInner.TipoBiometria = InnerAtual.TipoBiometria;
-                tmpDadosInner.biometria = InnerAtual.biometria;
-                tmpDadosInner.PacoteEnvio = InnerAtual.PacoteEnvio;
-                tmpDadosInner.ComandoEnvio = InnerAtual.ComandoEnvio;
-                tmpDadosInner.Comando = InnerAtual.Comando;
-                // Resets the packet counter so that a multi-packet transfer left unfinished by the
-                // previous request starts again from packet 0.
-                IniciarPacote(tmpDadosInner);
-                if (tmpDadosInner.objeto.Count == 0)
-                    tmpDadosInner.CarregarObjetoBioMetrico(Light);
-            }
+                Entidades.EquipamentoInner tmpDadosInner = Maquina.getInstance().ListInner.Find(delegate(Entidades.EquipamentoInner a) { return a.Numero == InnerAtual.Numero; });
+                if (tmpDadosInner == null)
+                {
+                    // Biometric objects are loaded only once per entry, when the objeto collection is
+                    // still empty.
+                    if (InnerAtual.objeto.Count == 0)
+                        InnerAtual.CarregarObjetoBioMetrico(Light);
+                    Maquina.getInstance().ListInner.Add(InnerAtual);
+                }
+                else
+                {
+                    tmpDadosInner.TipoRequisicao = InnerAtual.TipoRequisicao;
+                    tmpDadosInner.requisicao = InnerAtual.requisicao;
+                    tmpDadosInner.EstadoAtual = InnerAtual.EstadoAtual;
+                    tmpDadosInner.EstadoProcesso = InnerAtual.EstadoProcesso;
+                    tmpDadosInner.Direto = InnerAtual.Direto;
+                    tmpDadosInner.VersaoFirmware = InnerAtual.VersaoFirmware;
+                    tmpDadosInner.Biometrico = InnerAtual.Biometrico;
+                    tmpDadosInner.TipoBiometria = InnerAtual.TipoBiometria;
+                    tmpDadosInner.biometria = InnerAtual.biometria;
+                    tmpDadosInner.PacoteEnvio = InnerAtual.PacoteEnvio;
+                    tmpDadosInner.ComandoEnvio = InnerAtual.ComandoEnvio;
+                    tmpDadosInner.Comando = InnerAtual.Comando;
+                    // Resets the packet counter so that a multi-packet transfer left unfinished by the
+                    // previous request starts again from packet 0.
+                    IniciarPacote(tmpDadosInner);
+                    if (tmpDadosInner.objeto.Count == 0)
+                        tmpDadosInner.CarregarObjetoBioMetrico(Light);
+                }
 
-            if (!Maquina.getInstance().Executando)
-                Maquina.getInstance().Iniciar();
+                if (!Maquina.getInstance().Executando)
+                    Maquina.getInstance().Iniciar();
+            }
         }
 
         /// <summary>

@@ -88,6 +88,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
 
         public void MaquinaOnline()
         {
+            ComunicacaoInner porta = comunicacao;
             try
             {
                 tempoEspera = 11;
@@ -130,11 +131,19 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
             }
             finally
             {
-                // The list is always cleared and the port closed, whether the loop ended normally
-                // or by error; in online mode the port is the caller's and stays open.
-                getInstance().ListInner.Clear();
-                if (getInstance().comunicacao != null && !ModoOnline)
-                    getInstance().comunicacao.FecharPortaComunicacao();
+                // The list is cleared and the port closed, whether the loop ended normally or by
+                // error, unless a new run has started meanwhile (under the same lock as Iniciar's
+                // list changes); the port is the one this run ran with, while it is still the
+                // machine's. In online mode the port is the caller's and stays open.
+                lock (this)
+                {
+                    if (!executando)
+                    {
+                        getInstance().ListInner.Clear();
+                        if (porta != null && porta == comunicacao && !ModoOnline)
+                            porta.FecharPortaComunicacao();
+                    }
+                }
             }
         }
 
