@@ -16,6 +16,22 @@ namespace Brimeno.Inner.Estados
 
         public abstract bool ProcessarPacote(byte[] pacote, ref InnerClient innerCliente, TipoRespostaAbstract tipoResposta);
         public abstract bool VerificaBilhete(byte[] pacote, InnerClient innerCliente);
+
+        /// <summary>
+        /// IP terminals are kept in a dictionary keyed by address, serial ones by terminal number;
+        /// only the one in use is moved back to Pronto.
+        /// </summary>
+        protected static void VoltarAoPronto(InnerClient innerAtual)
+        {
+            if (innerAtual.ComunicacaoIp)
+            {
+                Equipamento.getInstanceInnersIP()[innerAtual.Ip].Estado = Pronto.getInstance();
+            }
+            else
+            {
+                Equipamento.getInstanceInners()[innerAtual.NumeroInner].Estado = Pronto.getInstance();
+            }
+        }
     }
 
     /// <summary>
@@ -64,16 +80,7 @@ namespace Brimeno.Inner.Estados
                 {
                     if (tipoResposta.Processar(pacote, ref innerAtual))
                     {
-                        // IP terminals are kept in a dictionary keyed by address, serial ones by
-                        // terminal number; only the one in use is moved back to Pronto.
-                        if (innerAtual.ComunicacaoIp)
-                        {
-                            Equipamento.getInstanceInnersIP()[innerAtual.Ip].Estado = Pronto.getInstance();
-                        }
-                        else
-                        {
-                            Equipamento.getInstanceInners()[innerAtual.NumeroInner].Estado = Pronto.getInstance();
-                        }
+                        VoltarAoPronto(innerAtual);
                     }
                     // True means the packet belonged to this exchange, even when Processar gave
                     // false and the state stays as it was.
@@ -143,14 +150,7 @@ namespace Brimeno.Inner.Estados
                 }
                 if (tipoResposta.Processar(pacote, ref innerAtual))
                 {
-                    if (innerAtual.ComunicacaoIp)
-                    {
-                        Equipamento.getInstanceInnersIP()[innerAtual.Ip].Estado = Pronto.getInstance();
-                    }
-                    else
-                    {
-                        Equipamento.getInstanceInners()[innerAtual.NumeroInner].Estado = Pronto.getInstance();
-                    }
+                    VoltarAoPronto(innerAtual);
                 }
                 return false;
             }
