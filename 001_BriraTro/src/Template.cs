@@ -19,10 +19,10 @@ namespace BriraTro
         //Salvar o Banco de Dados
         public void SalvarDados()
         {
+            OleDbConnection conn = null;
+            OleDbDataReader dr = null;
             try
             {
-                OleDbConnection conn = null;
-                OleDbDataReader dr = null;
                 conn = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;" + @"Data Source= " + this.banco + ";Jet OLEDB:Database Password= " + this.senha + ";");
                 conn.Open();
 
@@ -84,6 +84,11 @@ namespace BriraTro
             catch (Exception ex)
             {
                 throw ex;
+            }
+            finally
+            {
+                if (dr != null) dr.Close();
+                if (conn != null) conn.Close();
             }
         }
 

@@ -28,6 +28,12 @@ namespace System.Data.OleDb
             Sqlite = new SqliteConnection("Data Source=" + arquivo);
             Sqlite.Open();
         }
+
+        public void Close()
+        {
+            if (Sqlite != null)
+                Sqlite.Close();
+        }
     }
 
     public class OleDbParameterCollection
@@ -63,20 +69,30 @@ namespace System.Data.OleDb
 
         public OleDbDataReader ExecuteReader()
         {
-            return new OleDbDataReader(Criar().ExecuteReader());
+            return new OleDbDataReader(Criar());
         }
     }
 
     public class OleDbDataReader
     {
+        private readonly SqliteCommand comando;
         private readonly SqliteDataReader leitor;
 
-        internal OleDbDataReader(SqliteDataReader leitor) { this.leitor = leitor; }
+        internal OleDbDataReader(SqliteCommand comando)
+        {
+            this.comando = comando;
+            leitor = comando.ExecuteReader();
+        }
 
         public bool Read() { return leitor.Read(); }
 
         public int GetInt32(int i) { return Convert.ToInt32(leitor.GetValue(i)); }
 
-        public void Close() { leitor.Close(); }
+        // The command goes with the reader, so that closing the connection finds no statement open.
+        public void Close()
+        {
+            leitor.Close();
+            comando.Dispose();
+        }
     }
 }

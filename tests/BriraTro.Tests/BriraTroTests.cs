@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using BriraTro;
@@ -67,6 +70,16 @@ public class BriraTroTests : IDisposable
         return linhas;
     }
 
+    [DllImport("libc")]
+    private static extern int readlink(string caminho, byte[] destino, int tamanho);
+
+    // How many of this process's open files are this one (Linux lists them under /proc/self/fd).
+    private static int Abertos(string arquivo)
+    {
+        var destino = new byte[4096];
+        return Directory.GetFiles("/proc/self/fd").Count(fd => Encoding.UTF8.GetString(destino, 0, Math.Max(readlink(fd, destino, destino.Length), 0)) == arquivo);
+    }
+
     /// <summary>
     /// Runs the program's entry point with these arguments, as its command line does, and
     /// dismisses each box it shows; returns the boxes' texts (read from Mono's MessageBoxForm).
@@ -106,6 +119,7 @@ public class BriraTroTests : IDisposable
         string codigo = Linhas(banco, "SELECT Codigo, 0 FROM UsuariosBioLM")[0].Split('|')[0];
         Assert.Equal(new[] { codigo + "|0" }, Linhas(banco, "SELECT CodigoUsuario, 0 FROM Bio01"));
         Assert.Equal(new[] { codigo + "|0" }, Linhas(banco, "SELECT CodigoUsuario, 0 FROM Bio02"));
+        Assert.Equal(0, Abertos(banco));
     }
 
     [Fact]
