@@ -30,7 +30,8 @@ namespace BriraTro
             mMorphoAcquisitionComponent = new MorphoAcquisitionComponent(aAvailableTypes[0]);
 
             //Verificar se existe um dispositivo de captura conectado ao PC
-            if (mMorphoAcquisitionComponent.GetConnectedDevices() == null)
+            var aConnectedDevices = mMorphoAcquisitionComponent.GetConnectedDevices();
+            if ((aConnectedDevices == null) || (0 == aConnectedDevices.Length))
             {
                 throw new Exception(Utils.ResolveResString(3));
             }
@@ -65,9 +66,7 @@ namespace BriraTro
 
             //Verificar se existe um dispositivo de captura conectado ao PC
             var aConnectedDevices = mMorphoAcquisitionComponent.GetConnectedDevices();
-            // Only null is rejected here. An empty array gets past this check and makes [0] below
-            // throw IndexOutOfRangeException.
-            if (aConnectedDevices == null)
+            if ((aConnectedDevices == null) || (0 == aConnectedDevices.Length))
             {
                 throw new Exception(Utils.ResolveResString(5));
             }

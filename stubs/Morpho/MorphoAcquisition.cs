@@ -1,7 +1,8 @@
 // Stand-in for the Morpho acquisition SDK (a fingerprint reader: a device, not rebuilt here).
 // Only the members LeitoLM calls. What the reader sees comes from settings on this machine:
 //   MORPHO_LEITORES  names of the connected readers, separated by commas (unset or empty: none,
-//                    GetConnectedDevices returns null);
+//                    GetConnectedDevices returns null; commas alone, e.g. ",": the reader
+//                    component is there with no device plugged in, an empty list);
 //   MORPHO_DEDO      path of a file whose bytes are the template read from the finger on the
 //                    reader (no such file: the enrolment ends in MORPHOERR_TIMEOUT).
 using System;
@@ -58,7 +59,7 @@ namespace Morpho.MorphoAcquisition
             string leitores = Environment.GetEnvironmentVariable("MORPHO_LEITORES");
             if (string.IsNullOrEmpty(leitores))
                 return null;
-            return leitores.Split(',');
+            return leitores.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         public EnrollResult RunEnroll()

@@ -173,5 +173,7 @@ public class BriraTroTests : IDisposable
         Assert.Equal("Usb", LeitoLM.VerificaDispositivos());
         Leitor("", 10);
         Assert.Equal("No biometric device was found.", Assert.Throws<Exception>(() => LeitoLM.VerificaDispositivos()).Message);
+        Leitor(",", 10);
+        Assert.Equal("No biometric device was found.", Assert.Throws<Exception>(() => LeitoLM.VerificaDispositivos()).Message);
     }
 }
