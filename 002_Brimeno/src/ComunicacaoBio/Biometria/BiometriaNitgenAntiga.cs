@@ -24,8 +24,8 @@ namespace Brimeno.ComunicacaoBio.Biometria
             Comando = 0x78;
             ComandoResposta = 220;
             ListaUsuarios = new List<string>();
-            // The size depends on Light, which still has its default value when this runs. The
-            // size is therefore 404 even when the other constructor then sets Light to true.
+            // The size depends on Light, which the two-argument constructor sets before this runs.
+            // The default constructor leaves its default value, so the size is 404 there.
             DefinirTamanhoPacote();
             PosicaoInicial = 1;
         }
@@ -34,9 +34,9 @@ namespace Brimeno.ComunicacaoBio.Biometria
         //EH DIFERENTE O TAMANHO DOS PACOTES DE RETORNO DE DIGITAIS. 
         public BiometriaNitgenAntiga(Boolean light, Boolean emulado)
         {
-            this.InicializarItens();
             this.Light = light;
             this.Emulado = emulado;
+            this.InicializarItens();
 
             if (this.Emulado)
             {
