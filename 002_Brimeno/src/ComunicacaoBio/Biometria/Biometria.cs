@@ -202,16 +202,16 @@ namespace Brimeno.ComunicacaoBio.Biometria
         public byte[] DataHoraBytes()
         {
             // Layout is century, year, month, day, hour, minute, second in BCD, then a zero byte,
-            // e.g. 2024 gives 0x20 0x24. DateTime.Now is read separately for each field, so a
-            // second boundary can fall between fields.
+            // e.g. 2024 gives 0x20 0x24.
+            DateTime data = DateTime.Now;
             return new byte[]{
-                DecimalToBCD(Convert.ToByte(DateTime.Now.Year   / 100)),
-                DecimalToBCD(Convert.ToByte(DateTime.Now.Year   % 100)),
-                DecimalToBCD(Convert.ToByte(DateTime.Now.Month)),
-                DecimalToBCD(Convert.ToByte(DateTime.Now.Day)),
-                DecimalToBCD(Convert.ToByte(DateTime.Now.Hour)),
-                DecimalToBCD(Convert.ToByte(DateTime.Now.Minute)),
-                DecimalToBCD(Convert.ToByte(DateTime.Now.Second)),
+                DecimalToBCD(Convert.ToByte(data.Year   / 100)),
+                DecimalToBCD(Convert.ToByte(data.Year   % 100)),
+                DecimalToBCD(Convert.ToByte(data.Month)),
+                DecimalToBCD(Convert.ToByte(data.Day)),
+                DecimalToBCD(Convert.ToByte(data.Hour)),
+                DecimalToBCD(Convert.ToByte(data.Minute)),
+                DecimalToBCD(Convert.ToByte(data.Second)),
                 0x00
             };
 
