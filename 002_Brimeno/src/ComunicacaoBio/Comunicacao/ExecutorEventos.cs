@@ -540,6 +540,8 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
             this.OnConfiguracao = null;
             this.OnErro = null;
             this.OnEventoDireto = null;
+            this.OnEventoData = null;
+            this.OnEventoOK = null;
             this.OnExcluirUsuario = null;
             this.OnFinalizadoComSucesso = null;
             this.OnIdentificacao = null;
@@ -558,15 +560,16 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
             this.DisparaCadastrarTemplateSensor = null;
             this.DisparaConectado = null;
             this.DisparaConfiguracao = null;
+            this.DisparaDados = null;
             this.DisparaErro = null;
             this.DisparaExcluirUsuario = null;
-            this.DisparaFinalizadoComSucesso = null;
             this.DisparaFinalizadoComSucesso = null;
             this.DisparaIdentificacao = null;
             this.DisparaIncluirUsuario = null;
             this.DisparaListarUsuarios = null;
             this.DisparaMachTemplate = null;
             this.DisparaModulo = null;
+            this.DisparaOK = null;
             this.DisparaQuantidadeUsuarios = null;
             this.DisparaRetornoListaUsuariosSemDigital = null;
             this.DisparaTemplateSensor = null;

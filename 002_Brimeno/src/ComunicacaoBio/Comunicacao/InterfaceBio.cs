@@ -264,6 +264,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
 
         void IDisposable.Dispose()
         {
+            FinalizarEventos();
         }
 
         public void EnviarComando(int numeroInner, byte Comando)
