@@ -184,7 +184,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
                 {
                     OnRegistrarTemplate(this, new EventoResultado(numeroInner, retorno));
                 }
-                else
+                else if (DisparaCadastrarTemplateSensor != null)
                 {
                     DisparaCadastrarTemplateSensor(ref numeroInner, ref retorno);
                 }
@@ -202,7 +202,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
                 {
                     OnVerificacao(this, new EventoResultado(numeroInner, retorno));
                 }
-                else
+                else if (DisparaVerificacao != null)
                 {
                     DisparaVerificacao(ref numeroInner, ref retorno);
                 }
@@ -220,7 +220,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
                 {
                     OnAjustes(this, new EventoResultado(numeroInner, retorno));
                 }
-                else
+                else if (DisparaAjustes != null)
                 {
                     DisparaAjustes(ref numeroInner, ref retorno);
                 }
@@ -241,7 +241,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
                 {
                     OnIdentificacao(this, new EventoIdentificacao(numeroInner, retorno, cartao));
                 }
-                else
+                else if (DisparaIdentificacao != null)
                 {
                     DisparaIdentificacao(ref numeroInner, ref retorno, ref cartao);
                 }
