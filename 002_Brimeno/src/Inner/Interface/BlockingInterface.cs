@@ -78,7 +78,7 @@ namespace Brimeno.Inner.Interface
                     flag = Equipamento.getInstanceInners()[numeroInner].InnerAtual.SendData(numeroInner, comando, pacote, numeroPacote);
                     if (flag)
                     {
-                        // Offline records are cleared only after the send succeeded.
+                        // Read offline records are cleared only after the send succeeded.
                         this.LimparBilhetesLidos(numeroInner);
                         Equipamento.getInstanceInners()[numeroInner].processoFinalizado = false;
                         // Handlers only act on events for the terminal marked as waiting whose
@@ -148,12 +148,12 @@ namespace Brimeno.Inner.Interface
         }
 
         /// <summary>
-        /// Clears every offline record of the terminal, read or unread.
+        /// Clears the offline records of the terminal that were already read.
         /// </summary>
         private void LimparBilhetesLidos(int numeroInner)
         {
             ListasRegistrosClient item = BlockingInterface.colecaoDePacotes.Item(numeroInner);
-            item.RegistroOffLine.Clear();
+            item.RegistroOffLine.RemoveAll(a => a.Lido);
         }
 
         /// <summary>
@@ -226,8 +226,8 @@ namespace Brimeno.Inner.Interface
                 flag = this.InnerExiste(numeroInner);
                 if (flag)
                 {
-                    // Offline records are cleared before any read but the offline one, which takes
-                    // the first unread record and marks it read, as ReceiveDataNoResponse does.
+                    // Read offline records are cleared before any read but the offline one, which
+                    // takes the first unread record and marks it read, as ReceiveDataNoResponse does.
                     if (comando != 0xcc) this.LimparBilhetesLidos(numeroInner);
                     switch (comando)
                     {
@@ -500,13 +500,13 @@ namespace Brimeno.Inner.Interface
                 {
                     listaBilhetes.RegistrosOnLine.Add(new RegistrosOnLine { BilheteOnLine = bilhete, NumeroInner = e.NumeroInner });
                 }
-                else if (!listaBilhetes.RegistroOffLine.Exists(reg => reg.EnderecoPonteiroLeitura == (Convert.ToString(bilhete[0x10]) + Convert.ToString(bilhete[0x11]))))
+                else if (!listaBilhetes.RegistroOffLine.Exists(reg => reg.EnderecoPonteiroLeitura == (bilhete[0x10].ToString("X2") + bilhete[0x11].ToString("X2"))))
                 {
                     item = new RegistrosOffLine();
                     item.NumeroInner = e.NumeroInner;
                     item.BilheteOffLine = bilhete;
-                    item.EnderecoPonteiroLeitura = Convert.ToString(bilhete[0x10]) + Convert.ToString(bilhete[0x11]);
-                    item.EnderecoPonteiroEscrita = Convert.ToString(bilhete[0x13]) + Convert.ToString(bilhete[0x13]);
+                    item.EnderecoPonteiroLeitura = bilhete[0x10].ToString("X2") + bilhete[0x11].ToString("X2");
+                    item.EnderecoPonteiroEscrita = bilhete[0x12].ToString("X2") + bilhete[0x13].ToString("X2");
                     listaBilhetes.RegistroOffLine.Add(item);
                     // Offline records already read are purged each time a new offline ticket is
                     // stored.
