@@ -153,7 +153,10 @@ namespace Brimeno.Inner.Interface
         private void LimparBilhetesLidos(int numeroInner)
         {
             ListasRegistrosClient item = BlockingInterface.colecaoDePacotes.Item(numeroInner);
-            item.RegistroOffLine.RemoveAll(a => a.Lido);
+            lock (item)
+            {
+                item.RegistroOffLine.RemoveAll(a => a.Lido);
+            }
         }
 
         /// <summary>
@@ -169,7 +172,11 @@ namespace Brimeno.Inner.Interface
                     ListasRegistrosClient listaBilhetes = BlockingInterface.colecaoDePacotes.Item(numeroInner);
                     if (this.innerInterface.SendResponse(numeroInner, resposta))
                     {
-                        RegistrosOffLine registro = listaBilhetes.RegistroOffLine.Find(a => a.Lido && a.NumeroInner == numeroInner);
+                        RegistrosOffLine registro;
+                        lock (listaBilhetes)
+                        {
+                            registro = listaBilhetes.RegistroOffLine.Find(a => a.Lido && a.NumeroInner == numeroInner);
+                        }
                         if ((listaBilhetes != null) && (registro != null))
                         {
                             return true;
@@ -291,6 +298,7 @@ namespace Brimeno.Inner.Interface
                             return this.VerificarBilheteOnline(ref pacote, listaBilhetes, numeroInner);
 
                         case 0xcc:
+                        lock (listaBilhetes)
                         {
                             // Takes the first unread offline record in arrival order; it is marked
                             // read and not removed here, and the next ticket event purges it.
@@ -400,15 +408,18 @@ namespace Brimeno.Inner.Interface
         {
             // Only the oldest unread online ticket of this terminal is taken; it is removed on
             // read, not marked.
-            RegistrosOnLine registro = listaBilhetes.RegistrosOnLine.Find(new Predicate<RegistrosOnLine>(r => (r.NumeroInner == numeroInner) && !r.Lido));
-            if ((listaBilhetes != null) && (registro != null))
+            lock (listaBilhetes)
             {
-                pacote = new byte[0x18];
-                pacote = registro.BilheteOnLine;
-                listaBilhetes.RegistrosOnLine.Remove(registro);
-                return true;
+                RegistrosOnLine registro = listaBilhetes.RegistrosOnLine.Find(new Predicate<RegistrosOnLine>(r => (r.NumeroInner == numeroInner) && !r.Lido));
+                if ((listaBilhetes != null) && (registro != null))
+                {
+                    pacote = new byte[0x18];
+                    pacote = registro.BilheteOnLine;
+                    listaBilhetes.RegistrosOnLine.Remove(registro);
+                    return true;
+                }
+                return false;
             }
-            return false;
         }
 
         private void innerInterface_Connected(object sender, Connected e)
@@ -494,23 +505,26 @@ namespace Brimeno.Inner.Interface
                 byte[] bilhete = new byte[e.Pacote.Length];
                 Array.Copy(e.Pacote, 0, bilhete, 0, bilhete.Length);
                 listaBilhetes = BlockingInterface.colecaoDePacotes.Item(e.NumeroInner);
-                // The first byte of the ticket is 1 for online tickets; any other value is taken
-                // as offline.
-                if (e.Pacote[0] == 1)
+                lock (listaBilhetes)
                 {
-                    listaBilhetes.RegistrosOnLine.Add(new RegistrosOnLine { BilheteOnLine = bilhete, NumeroInner = e.NumeroInner });
-                }
-                else if (!listaBilhetes.RegistroOffLine.Exists(reg => reg.EnderecoPonteiroLeitura == (bilhete[0x10].ToString("X2") + bilhete[0x11].ToString("X2"))))
-                {
-                    item = new RegistrosOffLine();
-                    item.NumeroInner = e.NumeroInner;
-                    item.BilheteOffLine = bilhete;
-                    item.EnderecoPonteiroLeitura = bilhete[0x10].ToString("X2") + bilhete[0x11].ToString("X2");
-                    item.EnderecoPonteiroEscrita = bilhete[0x12].ToString("X2") + bilhete[0x13].ToString("X2");
-                    listaBilhetes.RegistroOffLine.Add(item);
-                    // Offline records already read are purged each time a new offline ticket is
-                    // stored.
-                    listaBilhetes.RegistroOffLine.RemoveAll(a => a.Lido);
+                    // The first byte of the ticket is 1 for online tickets; any other value is taken
+                    // as offline.
+                    if (e.Pacote[0] == 1)
+                    {
+                        listaBilhetes.RegistrosOnLine.Add(new RegistrosOnLine { BilheteOnLine = bilhete, NumeroInner = e.NumeroInner });
+                    }
+                    else if (!listaBilhetes.RegistroOffLine.Exists(reg => reg.EnderecoPonteiroLeitura == (bilhete[0x10].ToString("X2") + bilhete[0x11].ToString("X2"))))
+                    {
+                        item = new RegistrosOffLine();
+                        item.NumeroInner = e.NumeroInner;
+                        item.BilheteOffLine = bilhete;
+                        item.EnderecoPonteiroLeitura = bilhete[0x10].ToString("X2") + bilhete[0x11].ToString("X2");
+                        item.EnderecoPonteiroEscrita = bilhete[0x12].ToString("X2") + bilhete[0x13].ToString("X2");
+                        listaBilhetes.RegistroOffLine.Add(item);
+                        // Offline records already read are purged each time a new offline ticket is
+                        // stored.
+                        listaBilhetes.RegistroOffLine.RemoveAll(a => a.Lido);
+                    }
                 }
             }
             catch (Exception exception)
