@@ -213,10 +213,13 @@ namespace Brimeno.Inner.Interface
                 {
                     // 0xCF consumes the oldest online punch without returning it.
                     case 0xCF:
-                        if (regs.RegistrosOnLine.Count > 0)
+                        lock (this)
                         {
-                            regs.RegistrosOnLine.RemoveAt(0);
-                            return true;
+                            if (regs.RegistrosOnLine.Count > 0)
+                            {
+                                regs.RegistrosOnLine.RemoveAt(0);
+                                return true;
+                            }
                         }
                         return false;
                     case 0xCC:
@@ -261,13 +264,16 @@ namespace Brimeno.Inner.Interface
                     switch (comando)
                     {
                         case 0xCF:
-                            if (regs.RegistrosOnLine.Count > 0)
+                            lock (this)
                             {
-                                // The stored packet replaces the preallocated buffer, so its
-                                // length is the received length, not tamanhoResposta.
-                                pacote = regs.RegistrosOnLine[0].BilheteOnLine;
-                                regs.RegistrosOnLine.RemoveAt(0);
-                                return true;
+                                if (regs.RegistrosOnLine.Count > 0)
+                                {
+                                    // The stored packet replaces the preallocated buffer, so its
+                                    // length is the received length, not tamanhoResposta.
+                                    pacote = regs.RegistrosOnLine[0].BilheteOnLine;
+                                    regs.RegistrosOnLine.RemoveAt(0);
+                                    return true;
+                                }
                             }
                             return false;
                         case 0xCC:
@@ -366,7 +372,10 @@ namespace Brimeno.Inner.Interface
 
             // Queued replies for the disconnected terminal are dropped so they cannot be read
             // after a reconnect.
-            listaResposta.RemoveAll(a => (a.NumeroInner == e.NumeroInner));
+            lock (listaResposta)
+            {
+                listaResposta.RemoveAll(a => (a.NumeroInner == e.NumeroInner));
+            }
         }
 
         private void innerInterface_Ack(object sender, Ack e)
