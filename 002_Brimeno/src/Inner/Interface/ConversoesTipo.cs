@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace Brimeno.Inner.Interface
 {
     /// <summary>
-    /// Packet queue whose add, remove, count and item calls lock the inner list so they can run
-    /// from several threads.
+    /// Packet queue whose add, remove, count, item and clear calls lock the inner list so they
+    /// can run from several threads.
     /// </summary>
     public class Collection
     {
@@ -64,8 +64,10 @@ namespace Brimeno.Inner.Interface
 
         public void Limpar()
         {
-            // This call takes no lock, unlike the other members.
-            envelope.Clear();
+            lock (envelope)
+            {
+                envelope.Clear();
+            }
         }
 
         
