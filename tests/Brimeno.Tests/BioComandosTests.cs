@@ -132,20 +132,23 @@ public class BioComandosTests
         using (var s = new Bio(26602))
         {
             Terminal t = s.Terminal(82);
-            // Each packet goes out reversed (MontarEnviarAjustesBio), Nitgen as 133, the others as 132.
+            // Each packet goes out as built (layout marker first), Nitgen as 133, the others as 132;
+            // the caller's array is left as it was.
             s.Interface.EnviarAjustesBiometricosNitgen(82, 1, 2, 3, 4, 5, 6, 0);
             s.Esperar("Finalizado 82 1");
             s.Esperar("[82] <- comando 85 com 16 bytes");
-            Assert.Equal("0000000605320504031E280201142802", Hex(t.Modulo.Ajustes));
+            Assert.Equal("0228140102281E030405320506000000", Hex(t.Modulo.Ajustes));
             s.Interface.EnviarAjustesBiometricosCama(82, 7, 8, 9);
             s.Esperar("Finalizado 82 1");
-            Assert.Equal("09080701", Hex(t.Modulo.Ajustes));
+            Assert.Equal("01070809", Hex(t.Modulo.Ajustes));
             s.Interface.EnviarAjustesBiometricosSagem(82, 1, 2, 3, 4);
             s.Esperar("Finalizado 82 1");
-            Assert.Equal("0403020102", Hex(t.Modulo.Ajustes));
-            s.Interface.EnviarAjustesBiometricos(82, new byte[] { 5, 6, 7 });
+            Assert.Equal("0201020304", Hex(t.Modulo.Ajustes));
+            byte[] ajustes = { 5, 6, 7 };
+            s.Interface.EnviarAjustesBiometricos(82, ajustes);
             s.Esperar("Finalizado 82 1");
-            Assert.Equal("070605", Hex(t.Modulo.Ajustes));
+            Assert.Equal("050607", Hex(t.Modulo.Ajustes));
+            Assert.Equal("050607", Hex(ajustes));
         }
         // In the step-by-step test mode the settings go as request 61 and the poll reads the result.
         using (var s = new Bio(26603))

@@ -312,13 +312,15 @@ public class InterfaceBioBrimenoTests
     public void AjustesNitgen()
     {
         // EnviarAjustesBiometricosNitgen's 16 settings (FormarAjustesNitgen), which the direct mode
-        // stores reversed in the handler and AjustesBio sends as request 61; the values lie in the
-        // ranges MontarAjustesBio keeps (it puts defaults in place of the others).
+        // stores in the handler and AjustesBio sends as request 61, the same each time it is built;
+        // the values lie in the ranges MontarAjustesBio keeps (it puts defaults in place of the others).
         byte[] ajustes = { 2, 40, 20, 7, 5, 40, 30, 1, 0, 5, 50, 70, 1, 0, 0, 0 };
         Biometria bio = Bio(T.ModeloNitgen);
-        bio.Ajustes = ajustes.Reverse().ToArray();
+        bio.Ajustes = (byte[])ajustes.Clone();
         byte comando = 0;
-        Assert.Equal(new AjustesBio().GerarRequisicao(bio), brimeno.MontarAjustesBiometricos(T.ModeloNitgen, ref ajustes, ref comando));
+        byte[] esperado = brimeno.MontarAjustesBiometricos(T.ModeloNitgen, ref ajustes, ref comando);
+        Assert.Equal(esperado, new AjustesBio().GerarRequisicao(bio));
+        Assert.Equal(esperado, new AjustesBio().GerarRequisicao(bio));
         Assert.Equal(bio.ComandoRequisicao(), comando);
     }
 }

@@ -342,10 +342,6 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
         {
             Entidades.EquipamentoInner InnerAtual = new Brimeno.ComunicacaoBio.Entidades.EquipamentoInner();
             InnerAtual.Numero = numeroInner;
-            // Reverses the caller's array in place before it is stored. For example, the Cama
-            // packet {1, seg, timeout, dup} goes out as {dup, timeout, seg, 1}. For the 16-byte
-            // Nitgen packet, the three unused trailing zero bytes come first.
-            Array.Reverse(pacote);
             InnerAtual.PacoteEnvio = pacote;
             InnerAtual.ComandoEnvio = comando;
 
@@ -638,8 +634,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
 
         private byte[] FormarAjustesNitgen(byte segIdentificacao, byte segVerificacao, byte recusarDigitalLatente, byte capturaAdaptativa, byte timeoutIdentificacao, byte NivelDedoVivo)
         {
-            // The packet is 16 bytes long. Bytes 13 to 15 stay zero, and after
-            // MontarEnviarAjustesBio reverses it they are sent first.
+            // The packet is 16 bytes long. Bytes 13 to 15 stay zero.
             byte[] novoPacote = new byte[16];
             novoPacote[0] = 0x02;
             novoPacote[1] = 40;

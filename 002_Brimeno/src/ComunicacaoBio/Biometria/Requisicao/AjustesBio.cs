@@ -18,9 +18,6 @@ namespace Brimeno.ComunicacaoBio.Biometria.Requisicao
             byte[] retorno = bio.MontarRequisicao(Tipo);
             retorno[bio.PosicaoInicial] = SolicitarTemplate;
 
-            // The settings array is reversed in place, so the bytes held in Ajustes change order
-            // on every call.
-            Array.Reverse(bio.Ajustes);
             Array.Copy(bio.Ajustes, 0, retorno, bio.PosicaoInicial, bio.Ajustes.Length);
 
             return retorno;
