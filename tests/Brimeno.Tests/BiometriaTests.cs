@@ -178,6 +178,23 @@ public class BiometriaTests
             s.Inserir("1234", Template(f, 1), Template(f, 2));
             s.Pedir(() => s.Bio.ExcluirTemplate(s.N, "1234"), "Excluir", "1 1234");
             s.Pedir(() => s.Bio.ExcluirTemplate(s.N, "1234"), "Excluir", "2 1234");
+
+            // Two terminals asked one after the other: each deletes its own user.
+            var outro = new Terminal(s.N + 10, 26440 + (int)f) { Modulo = new ModuloBio(f) };
+            try
+            {
+                outro.Conectar();
+                s.Esperar("Conectado " + (s.N + 10));
+                s.Inserir("55", Template(f, 1), Template(f, 2));
+                byte[] t1 = Template(f, 3), t2 = Template(f, 4);
+                s.Bio.InserirTemplate(s.N + 10, "77", ref t1, ref t2);
+                s.Esperar("Incluir " + (s.N + 10) + " 1 77");
+                s.Bio.ExcluirTemplate(s.N, "55");
+                s.Bio.ExcluirTemplate(s.N + 10, "77");
+                Assert.Equal("Excluir " + s.N + " 1 55", s.Esperar("Excluir " + s.N));
+                Assert.Equal("Excluir " + (s.N + 10) + " 1 77", s.Esperar("Excluir " + (s.N + 10)));
+            }
+            finally { outro.Fechar(); }
         }
     }
 

@@ -39,9 +39,8 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
 
 
         /// <summary>
-        /// Maps each RequisicaoBiometrica value to a single request object. That object is shared
-        /// by every call of the same type, so a value such as Usuario set by one call stays on it
-        /// until a later call overwrites it.
+        /// Maps each RequisicaoBiometrica value to a request object, whose class gives each call of
+        /// that type a fresh one of its own.
         /// </summary>
         private IDictionary<int, Brimeno.ComunicacaoBio.Biometria.Requisicao.AbstractRequisicao> listaRequisicao
             = new Dictionary<int, Brimeno.ComunicacaoBio.Biometria.Requisicao.AbstractRequisicao>();
@@ -188,8 +187,6 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
         /// <param name="usuario">Número do template cadastrado no leitor</param>
         public void ProcessoRequisicao(int numeroInner, RequisicaoBiometrica requisicao, string usuario)
         {
-            // Usuario is written on the shared request object from the dictionary, so it remains
-            // there for the next request of the same type.
             Brimeno.ComunicacaoBio.Entidades.EquipamentoInner dadosInner = DefinirSolicitacaoAtual(numeroInner, requisicao);
             dadosInner.requisicao.Usuario = usuario;
             dadosInner.EstadoProcesso = Estados.EnviarRequisicao.getInstance();
@@ -448,7 +445,7 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
             Entidades.EquipamentoInner dadosInner = new Brimeno.ComunicacaoBio.Entidades.EquipamentoInner();
             dadosInner.Numero = numeroInner;
             dadosInner.TipoRequisicao = requisicao;
-            dadosInner.requisicao = listaRequisicao[(int)requisicao];
+            dadosInner.requisicao = (Biometria.Requisicao.AbstractRequisicao)Activator.CreateInstance(listaRequisicao[(int)requisicao].GetType());
             dadosInner.VersaoFirmware = this.VersaoFirmware;
             dadosInner.Biometrico = Biometrico;
             dadosInner.TipoBiometria = TipoBiometria;
@@ -709,8 +706,8 @@ namespace Brimeno.ComunicacaoBio.Comunicacao
 
         public void SolicitarLista(Inner.Interface.InnerInterface innerInterface, int numeroInner)
         {
-            // All the direct-test methods reuse the ConfigurarIdentificacaoBio request object.
-            // Only the state chosen next differs between them.
+            // All the direct-test methods use a ConfigurarIdentificacaoBio request. Only the state
+            // chosen next differs between them.
             Entidades.EquipamentoInner dadosInner = DefinirSolicitacaoAtual(numeroInner, RequisicaoBiometrica.ConfigurarIdentificacaoBio);
             dadosInner.EstadoProcesso = Estados.ReceberListaUsuario.getInstance();
             dadosInner.EstadoAtual = dadosInner.EstadoProcesso;
