@@ -299,5 +299,13 @@ public class BiometriaTests
             s.Bio.NumeroUsuarioCadastrados(s.N);
             s.Esperar("Erro " + s.N + " 6");
         }
+        // A list page cut short (2 bytes announced and sent) ends the list with error 13.
+        using (var s = new Sessao(26494, Familia.Nitgen, comModulo: false))
+        {
+            s.Terminal.Executar("data 000100000002000000000000000000000000");
+            s.Terminal.Executar("data 0001");
+            s.Bio.ListarUsuariosCadastrados(s.N, RequisicaoBiometrica.ListaUsuariosCadastradosBCD);
+            s.Esperar("Erro " + s.N + " 13");
+        }
     }
 }

@@ -48,8 +48,10 @@ namespace Brimeno.ComunicacaoBio.Comunicacao.Estados
                     FinalizarListaUsuarios(inner);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Utils.FinalizarMaquina(inner);
+                InterfaceBio.getInstance().RaiseErro(inner.Numero, Brimeno.Inner.ComunicacaoBio.Entidades.ErrosComunicacaoBio.ErroTratarRespostaRequisicaoPF, "Erro ao tratar lista de usuários ", ex.Message);
             }
         }
 
