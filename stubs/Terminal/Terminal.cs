@@ -15,6 +15,7 @@
 //   data <hex>              queue one data frame for the next read
 //   ticket <tipo> [hex]     send a ticket: tipo 0 or 1 offline (padded to 24 bytes), 10 or 11 online
 //   resposta ack|nack|nada  how commands are answered from now on (starts as ack)
+//   bytes <hex>             send these bytes as they are
 //   fechar | conectar       close its socket and stay off | connect again
 //   sair                    end (so does the end of the input)
 // With a fingerprint module (TERMINAL_BIO set to its family; ModuloBio.cs tells its settings and
@@ -125,6 +126,7 @@ namespace Stubs
                 {
                     case "data": dados.Enqueue(Hex(p[1])); break;
                     case "resposta": resposta = p[1]; break;
+                    case "bytes": Enviar(Hex(p[1])); break;
                     case "ticket":
                         int tipo = int.Parse(p[1]);
                         var t = new List<byte> { (byte)(tipo / 10), (byte)(tipo % 10) };

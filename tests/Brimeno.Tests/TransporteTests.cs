@@ -205,6 +205,27 @@ public class TransporteTests
     }
 
     [Fact]
+    public void RespostaCujoFimChegaEmMenosDe5Bytes()
+    {
+        using (var h = new Host(25711))
+        {
+            Terminal t = h.Terminal(11);
+            t.Executar("resposta nada");
+            byte[] d = { 1 };
+            Assert.True(h.Inner.SendData(11, 16, ref d));
+            t.Executar("bytes 060600");
+            Thread.Sleep(200);
+            t.Executar("bytes 1000");
+            h.Esperar("Ack 11 16");
+
+            t.Executar("bytes 00080AE60001");
+            Thread.Sleep(200);
+            t.Executar("bytes 00AA");
+            h.Esperar("Ticket 11 0100AA");
+        }
+    }
+
+    [Fact]
     public void Timeout_ComandoSemRespostaNoEnvioSeguinte()
     {
         using (var h = new Host(25718))

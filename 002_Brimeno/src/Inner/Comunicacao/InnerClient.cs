@@ -1193,10 +1193,9 @@ namespace Brimeno.Inner.Comunicacao
                         // trimmed to the bytes actually read. For example, 12 bytes read into the
                         // 1024-byte buffer yields a 12-byte array, and pacotesJaLidos grows by 12.
                         pacotessRecebidos = AdicionarDadosRecebidos(pacotessRecebidos, quantidadeBytesLidos);
-                        // This test checks only the length of this read, not the accumulated
-                        // buffer. A read shorter than 5 bytes stays in pacotesJaLidos and is
-                        // parsed on a later read.
-                        if (pacotessRecebidos.Length >= 5)
+                        // The accumulated buffer is parsed once it holds at least 5 bytes, so a
+                        // reply whose last part comes in a short read is not left waiting.
+                        if (this.pacotesJaLidos.Length >= 5)
                         {
                             LerPacote(pacotessRecebidos);
                         }
