@@ -109,6 +109,8 @@ public class ModosTests
 
                 Assert.True(ip.RemoverConexao("127.0.0.22"));
                 l.Esperar("Disconnected 127.0.0.22");
+                Assert.False(ip.SendData("127.0.0.22", 18, ref d));
+                Assert.False(l.Viu("Disconnected 127.0.0.22"), "Disconnected de novo");
                 l.Esperar("Connected 127.0.0.22");
                 Assert.True(ip.SendData("127.0.0.22", 18, ref d));
                 l.Esperar("Ack 127.0.0.22 18");

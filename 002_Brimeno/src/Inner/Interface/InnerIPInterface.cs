@@ -228,7 +228,8 @@ namespace Brimeno.Inner.Interface
                 // nothing.
                 if (Equipamento.getInstanceInnersIP().ContainsKey(ip) && Equipamento.getInstanceInnersIP()[ip].InnerAtual != null)
                 {
-                    Equipamento.getInstanceInnersIP()[ip].InnerAtual.Cliente.Client.Shutdown(System.Net.Sockets.SocketShutdown.Both);
+                    if (Equipamento.getInstanceInnersIP()[ip].InnerAtual.Cliente.Client.Connected)
+                        Equipamento.getInstanceInnersIP()[ip].InnerAtual.Cliente.Client.Shutdown(System.Net.Sockets.SocketShutdown.Both);
                     Equipamento.getInstanceInnersIP()[ip].InnerAtual.Cliente.Client.Close(0);
                     Equipamento.getInstanceInnersIP()[ip].InnerAtual.Desconectar();
                     Equipamento.getInstanceInnersIP()[ip].InnerAtual = null;
