@@ -25,6 +25,7 @@ namespace Brimeno.Inner.Comunicacao
         private List<IObservarLog> geradorDeLogs = new List<IObservarLog>();
         private DateTime dataUltimaTransmissao;
         private bool comunicacaoIp = false;
+        private System.Threading.Timer timeout;
 
         private string ip = "";
         private byte[] pacotesJaLidos = new byte[0];
@@ -168,12 +169,11 @@ namespace Brimeno.Inner.Comunicacao
         }
 
         /// <summary>
-        /// This is a one-shot timer: the period 0 means it fires once after 10000 ms. Only the
-        /// local variable refers to the timer object.
+        /// This is a one-shot timer: the period 0 means it fires once after 10000 ms.
         /// </summary>
         private void IniciarTimerVerificacao()
         {
-            System.Threading.Timer timeout =
+            timeout =
                  new System.Threading.Timer(ValidarConexao);
 
             timeout.Change(10000, 0);
