@@ -77,6 +77,8 @@ public class ModosTests
                 l.Terminal(22, 25721, "127.0.0.22");
                 l.Esperar("Connected 127.0.0.21");
                 l.Esperar("Connected 127.0.0.22");
+                Assert.True(InnerIPInterface.Servidor.IdentificarCliente("127.0.0.21"));
+                Assert.False(InnerIPInterface.Servidor.IdentificarCliente("127.0.0.99"));
 
                 byte[] d = { 1, 2, 3 };
                 Assert.True(ip.SendData("127.0.0.21", 16, ref d));

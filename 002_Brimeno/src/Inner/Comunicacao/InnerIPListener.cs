@@ -41,13 +41,11 @@ namespace Brimeno.Inner.Comunicacao
 
         public bool IdentificarCliente(String ip)
         {
-            if (Equipamento.getInstanceInnersIP().ContainsKey(ip))
+            if (!Equipamento.getInstanceInnersIP().ContainsKey(ip))
             {
-                return true;
+                return false;
             }
 
-            // Reached only when the IP is not registered, so this indexer lookup throws
-            // KeyNotFoundException to the caller.
             return Equipamento.getInstanceInnersIP()[ip].InnerAtual.AdicionarCliente(ip);
             
         }
