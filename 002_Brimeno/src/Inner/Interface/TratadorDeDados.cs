@@ -171,9 +171,7 @@ namespace Brimeno.Inner.Interface
         }
 
         /// <summary>
-        /// Writes the value as two bytes, high byte first. The high byte is computed by dividing by
-        /// 0xFF, not 256, so for 300 it gives 1 and 0x2C, but 0xFF00 gives 0x100, which becomes
-        /// byte 0.
+        /// Writes the value as two bytes, high byte first; for 300 it gives 1 and 0x2C.
         /// </summary>
         private byte[] MontarTamanhoPacoteDoisBytes(Int64 tamanho)
         {
@@ -181,7 +179,7 @@ namespace Brimeno.Inner.Interface
             try
             {
                 cabecalhoTamanho[1] = (byte)(tamanho & 0xFF);
-                tamanho = (tamanho & 0x0FF00) / 0xFF;
+                tamanho = (tamanho & 0x0FF00) / 0x100;
 
                 cabecalhoTamanho[0] = (tamanho >= 0) ? (byte)tamanho : (byte)(tamanho + 256);
                 return cabecalhoTamanho;
