@@ -120,6 +120,8 @@ namespace Brimeno.Inner.Comunicacao
                 {
                     isGravarLogErro = false;
                 }
+
+                key.Close();
             }
             else
             {
