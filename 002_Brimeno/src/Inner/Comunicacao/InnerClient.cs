@@ -1274,14 +1274,15 @@ namespace Brimeno.Inner.Comunicacao
         }
 
         /// <summary>
-        /// This only clears the flag. The socket stays open until the pending receive completes and
-        /// finds the flag cleared.
+        /// Clears the flag and closes the socket, so the pending receive completes and finds the
+        /// flag cleared.
         /// </summary>
         public void Desconectar()
         {
             try
             {
                 statusConexao = false;
+                this.cliente.Client.Close(0);
             }
             catch (ObjectDisposedException)
             {
