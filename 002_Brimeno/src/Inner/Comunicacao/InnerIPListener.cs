@@ -99,6 +99,11 @@ namespace Brimeno.Inner.Comunicacao
         {
             try
             {
+                if (isConectado)
+                {
+                    return false;
+                }
+
                 servidor = new TcpListener(IPAddress.Any, porta);
                 // NoDelay turns off Nagle batching, so small command frames go out at once.
                 servidor.Server.NoDelay = true;

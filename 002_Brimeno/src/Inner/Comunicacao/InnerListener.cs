@@ -83,6 +83,11 @@ namespace Brimeno.Inner.Comunicacao
             ThreadStart inicio;
             try
             {
+                if (isConectado)
+                {
+                    return false;
+                }
+
                 servidor = new TcpListener(IPAddress.Any, porta);
 
                 // NoDelay on the listening socket turns off Nagle batching.
