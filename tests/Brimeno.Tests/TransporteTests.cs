@@ -222,6 +222,13 @@ public class TransporteTests
             Thread.Sleep(200);
             t.Executar("bytes 00AA");
             h.Esperar("Ticket 11 0100AA");
+
+            Assert.True(h.Inner.SendData(11, 17, ref d));
+            t.Executar("bytes 060600110000");
+            Thread.Sleep(200);
+            t.Executar("bytes 080AE6000100BB");
+            h.Esperar("Ack 11 17");
+            h.Esperar("Ticket 11 0100BB");
         }
     }
 

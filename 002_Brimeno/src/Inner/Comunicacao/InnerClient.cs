@@ -1298,8 +1298,9 @@ namespace Brimeno.Inner.Comunicacao
 
         /// <summary>
         /// Drains every complete reply from pacotesJaLidos. The type is detected from the head of
-        /// the accumulated buffer, not from the last read, and the loop stops when the buffer is
-        /// empty or the handler extracts nothing, which leaves a partial reply for the next read.
+        /// the accumulated buffer, not from the last read, and the loop stops when the buffer holds
+        /// fewer than 5 bytes or the handler extracts nothing, which leaves a partial reply for the
+        /// next read.
         /// </summary>
         private void LerPacote(object pacote)
         {
@@ -1326,7 +1327,7 @@ namespace Brimeno.Inner.Comunicacao
                         continuarLaco = false;
                     }
                 }
-                while (continuarLaco && pacotesJaLidos.Length != 0);
+                while (continuarLaco && pacotesJaLidos.Length >= 5);
             }
         }
 
