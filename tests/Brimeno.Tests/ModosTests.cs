@@ -219,36 +219,18 @@ public class ModosTests
                 Assert.True(b.SendResponse(26, 6));
                 l.Esperar("[26] <- resposta 06E6");
                 l.Esperar("[26] <- resposta 06E6");
-            }
-            finally
-            {
-                Assert.True(b.FinishComm());
-            }
-        }
-    }
 
-    [Fact]
-    public void T8_BloqueanteGuardaBilhetesOfflineAteLidos()
-    {
-        var b = new BlockingInterface();
-        using (var l = new Linhas())
-        {
-            Assert.True(b.InitComm(25727));
-            try
-            {
-                Terminal t = l.Terminal(27, 25727);
-                Ate(() => b.Conectado(27));
-                byte[] r = null;
-                // Read pointers 01 17 and 0C 03, which as decimal text are both "123".
+                // Offline tickets stay until read, through a send; read pointers 01 17 and 0C 03
+                // (both "123" as decimal text) are two tickets.
+                t.Executar("resposta ack");
                 t.Executar("ticket 0 " + "0117".PadLeft(32, '0'));
                 t.Executar("ticket 0 " + "0C03".PadLeft(32, '0'));
-                t.Executar("ticket 10 AA");
-                Ate(() => b.ReceiveDataNoResponse(27, 0xCF, ref r, 0));
-                Assert.True(b.ReceiveData(27, 0xCC, ref r, 0));
+                t.Executar("ticket 10 BB");
+                Ate(() => b.ReceiveDataNoResponse(26, 0xCF, ref r, 0));
+                Assert.True(b.ReceiveData(26, 0xCC, ref r, 0));
                 Assert.Equal("0117", Hex(r).Substring(32, 4));
-                byte[] d = { 1, 2, 3 };
-                Assert.True(b.SendData(27, 16, ref d));
-                Assert.True(b.ReceiveData(27, 0xCC, ref r, 0));
+                Assert.True(b.SendData(26, 16, ref d));
+                Assert.True(b.ReceiveData(26, 0xCC, ref r, 0));
                 Assert.Equal("0C03", Hex(r).Substring(32, 4));
             }
             finally
